@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class CoroutineRunner : MonoBehaviour
+{
+    public CoroutineRunner()
+    {
+
+    }
+}

@@ -1,0 +1,105 @@
+/// <summary>
+/// 游戏入口配置
+/// </summary>
+interface GamesCfg
+{
+    /// <summary>
+    /// 获取游戏隔离标识
+    /// </summary>
+    /// <returns></returns>
+    string getGameTag();
+    /// <summary>
+    /// 获取游戏名
+    /// </summary>
+    /// <returns></returns>
+    string getGameName();
+    /// <summary>
+    /// 获取平台隔离标识
+    /// </summary>
+    /// <returns></returns>
+    string getPlatformTag();
+    /// <summary>
+    /// 获取平台下的默认展示子游戏
+    /// </summary>
+    string getContainSubGame();
+    /// <summary>
+    /// 获取皮肤标识
+    /// </summary>
+    /// <returns></returns>
+    string getSkinTag();
+    /// <summary>
+    /// 获取模块皮肤标识
+    /// </summary>
+    /// <returns></returns>
+    string getModulesSkinTag();
+    /// <summary>
+    /// 外网正式
+    /// </summary>
+    /// <returns></returns>
+    EntranceConfig getReleaseServerCfg();
+    /// <summary>
+    /// 外网预发布
+    /// </summary>
+    /// <returns></returns>
+    EntranceConfig getPreDeployServerCfg();
+    /// <summary>
+    /// 发布服务
+    /// </summary>
+    /// <returns></returns>
+    EntranceConfig getDeployServerCfg();
+
+    /// <summary>
+    /// Bundle identifier of the built app. GameJump returns a fixed string.
+    /// </summary>
+    string getBundleId();
+
+    /// <summary>
+    ///iOS TeamId
+    /// </summary>
+    /// <returns></returns>
+    string getIosTeamId();
+    /// <summary>
+    /// 微信appid
+    /// </summary>
+    /// <returns></returns>
+    string getWechatAppId();
+    /// <summary>
+    /// 通用应用链接
+    /// </summary>
+    /// <returns></returns>
+    string getWechatAppLinks();
+    /// <summary>
+    /// 支付宝AppId
+    /// </summary>
+    /// <returns></returns>
+    string getAlipayAppId();
+    /// <summary>
+    /// 公告接口地址
+    /// </summary>
+    /// <returns></returns>
+    string getUrlNotice();
+    /// <summary>
+    /// 用户协议
+    /// </summary>
+    /// <returns></returns>
+    string getUrlUserService();
+    /// <summary>
+    /// 隐私政策
+    /// </summary>
+    /// <returns></returns>
+    string getUrlUserPrivacy();
+    /// <summary>
+    /// TouTiao app id for this game.
+    /// </summary>
+    string getTouTiaoAppId();
+    /// <summary>
+    /// Gdt and Bu ad settings each have a name, an app id and a video position id. GameJump returns
+    /// empty strings for all six.
+    /// </summary>
+    string getAdGdtName();
+    string getAdGdtAppId();
+    string getAdGdtVideoPosId();
+    string getAdBuName();
+    string getAdBuAppId();
+    string getAdBuVideoPosId();
+}

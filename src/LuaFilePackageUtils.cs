@@ -1,0 +1,4 @@
+public class LuaFilePackageUtils
+{
+    private static string SCRIPT_PATH = "Assets/Modular/Script/";
+}

@@ -1,0 +1,15 @@
+using UnityEngine;
+
+public class MagicDataTransform
+{
+
+    public static string ServerToClient(string sourceStr)
+    {
+        return "";
+    }
+
+    public static string ClientToServer(string sourceStr)
+    {
+        return "";
+    }
+}
