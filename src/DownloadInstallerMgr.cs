@@ -1,7 +1,7 @@
 using System.Collections;
 using System.Collections.Generic;
 using System.IO;
-using ICSharpCode.SharpZipLib.Checksums;
+using ICSharpCode.SharpZipLib.Checksum;
 using UnityEngine;
 using UnityEngine.Networking;
 
@@ -130,7 +130,7 @@ public class DownloadInstallerMgr : MonoBehaviour
 		do
 		{
 			offset = fs.Read(data, 0, data.Length);
-			crc.Update(data, 0, offset);
+			crc.Update(new System.ArraySegment<byte>(data, 0, offset));
 		} while (offset == data.Length);
 
 		fs.Close();

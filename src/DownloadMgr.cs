@@ -3,7 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Threading;
-using ICSharpCode.SharpZipLib.Checksums;
+using ICSharpCode.SharpZipLib.Checksum;
 using ICSharpCode.SharpZipLib.Zip;
 using UnityEngine;
 using UnityEngine.Networking;
@@ -148,7 +148,7 @@ public class DownloadMgr : MonoBehaviour
 		do
 		{
 			offset = fs.Read(data, 0, data.Length);
-			crc.Update(data, 0, offset);
+			crc.Update(new ArraySegment<byte>(data, 0, offset));
 		} while (offset == data.Length);
 
 		fs.Close();

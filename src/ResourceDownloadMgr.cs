@@ -5,7 +5,7 @@ using UnityEngine.Networking;
 using LitJson;
 using UnityEngine.Assertions;
 using UnityEngine.UI;
-using ICSharpCode.SharpZipLib.Checksums;
+using ICSharpCode.SharpZipLib.Checksum;
 using System.IO;
 using System;
 using XLua;
@@ -582,7 +582,7 @@ public class ResourceDownloadMgr
         do
         {
             downloadedBytes = fileStream.Read(eachBytes, 0, eachBytes.Length);
-            crc32.Update(eachBytes, 0, downloadedBytes);
+            crc32.Update(new ArraySegment<byte>(eachBytes, 0, downloadedBytes));
         }
         while (downloadedBytes == eachBytes.Length);
         fileStream.Close();

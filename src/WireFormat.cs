@@ -13,6 +13,16 @@ internal class WireFormat   {
     public const byte INT_ARRAY = 7;
     public const byte STRING_ARRAY = 0;
 
+    // the same wire types under the names the message classes use
+    public const byte WIRETYPE_VARINT = INT;
+    public const byte WIRETYPE_LENGTH_DELIMITED = STRING;
+    public const byte WIRETYPE_ZIPZAP_INT = SYINT;
+    public const byte WIRETYPE_START_GROUP = OBJECT;
+    public const byte WIRETYPE_END_GROUP = LIST;
+    public const byte WIRETYPE_VARLONG = LONG;
+    public const byte WIRETYPE_VARINT_LIST = INT_ARRAY;
+    public const byte WIRETYPE_LENGTH_DELIMITED_LIST = STRING_ARRAY;
+
     // field
     private const byte TAG_TYPE_BITS = 3;
     /// <summary>

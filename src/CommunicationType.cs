@@ -1,0 +1,10 @@
+/**
+ * 通讯方式
+ */
+public enum CommunicationType
+{
+    HTTP,
+    HTTPS,
+    SOCKET,
+    GWHTTP
+}

@@ -1,0 +1,4 @@
+/**
+ * 投递到主线程执行的方法
+ */
+public delegate void Runable();
