@@ -1,0 +1,14 @@
+// Stand-in for the Unity Logs Viewer plug-in's Reporter (the on-screen log window).
+using UnityEngine;
+
+public class Reporter : MonoBehaviour
+{
+    /// <summary>True while the log window is shown.</summary>
+    public bool show;
+
+    public void doShow()
+    {
+        show = true;
+        Debug.Log("Reporter: log window shown");
+    }
+}
