@@ -106,7 +106,7 @@ public class AudioMgr
     public void Release()
     {
         audioPlayer.ReleaseAll();
-        GameObject.Destroy(audioPlayer);
+        GameObject.Destroy(audioPlayer.gameObject);
         audioPlayer = null;
         _isRelease = true;
     }

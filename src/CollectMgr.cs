@@ -84,7 +84,11 @@ public class CollectMgr : IDisposable
 
     public void Collect(string module, string tag, int playerId, int ival, string sval, int ival1, string sval1, long lval, string ext)
     {
-
+        CollectFlowData data = new CollectFlowData { module = module, tag = tag, playerId = playerId, ival = ival, sval = sval, ival1 = ival1, sval1 = sval1, lval = lval, ext = ext, time = System.DateTime.Now.ToString("yyyyMMddHHmmssfff") };
+        lock (mSendData)
+        {
+            mSendData.Add(data);
+        }
     }
 
     public void StartWorking()
