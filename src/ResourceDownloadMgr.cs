@@ -316,10 +316,12 @@ public class ResourceDownloadMgr
         downIndex = 0;
         downTotalSize = 0;
         readyDownResFiles.Clear();
+        downloadComplete = null; failComplete = null; m_downloadProgress = null; m_downloadErrorAction = null;
         DynamicResData resData = null;
         if (NeedUpgrade(assetsBundleName, out resData) == 1)
         {
             readyDownResFiles.Add(resData);
+            downTotalSize = resData.Size; downingSize = 0;
             _l.time("download resource","begin");
             yield return DownloadResFile();
         }

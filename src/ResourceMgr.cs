@@ -349,8 +349,9 @@ public class ResourceMgr
 
     void updateAssetLoader()
     {
-        for (LinkedListNode<ABAssetLoader> node = assetLoaderList.First; node != null; node = node.Next)
+        for (LinkedListNode<ABAssetLoader> node = assetLoaderList.First, next; node != null; node = next)
         {
+            next = node.Next;
             AssetLoaderState state = node.Value.UpdateState();
             if (state == AssetLoaderState.Complete || state == AssetLoaderState.Fail)
             {

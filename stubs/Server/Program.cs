@@ -11,8 +11,9 @@ namespace Servers
         const string Usage =
 @"usage: Server.exe [--upgrade <port>] [--game <port>] [--game-http <port>] [--monitor <port>] [--collect <port>]
                   [--content <folder>] [--status <1-4>] [--notice <text>] [--secret <collector app secret>]
+                  [--fault <crc|http>] [--down <host:port>[,<host:port>...]]
   port 0 = a free port (the chosen one is printed); a server runs only when its option is given.
-commands: status <n> | notice <text> | resver <n> | filter <prefix>... | debugpath <folder>
+commands: status <n> | notice <text> | resver <n> | fault <crc|http|none> | down <host:port>... | filter <prefix>... | debugpath <folder>
           disconnect [client] | close [client] | clients | quit";
 
         public static int Main(string[] args)
@@ -41,6 +42,8 @@ commands: status <n> | notice <text> | resver <n> | filter <prefix>... | debugpa
                 upgrade = new UpgradeServer(port("upgrade"), opt.TryGetValue("content", out v) ? v : null);
                 if (opt.TryGetValue("status", out v)) upgrade.Status = int.Parse(v);
                 if (opt.TryGetValue("notice", out v)) upgrade.Notice = v;
+                if (opt.TryGetValue("fault", out v)) upgrade.Fault = v;
+                if (opt.TryGetValue("down", out v)) upgrade.DownHosts.AddRange(v.Split(','));
                 if (game != null) upgrade.GamePort = game.Port;
                 if (monitor != null) upgrade.MonitorPort = monitor.Port;
                 upgrade.Start();
@@ -73,6 +76,12 @@ commands: status <n> | notice <text> | resver <n> | filter <prefix>... | debugpa
                         break;
                     case "resver":
                         if (upgrade != null) upgrade.ResVer = n;
+                        break;
+                    case "fault":
+                        if (upgrade != null) upgrade.Fault = arg == "none" ? "" : arg;
+                        break;
+                    case "down":
+                        if (upgrade != null) { upgrade.DownHosts.Clear(); upgrade.DownHosts.AddRange(arg.Split(new[] { ' ', ',' }, StringSplitOptions.RemoveEmptyEntries)); }
                         break;
                     case "filter":
                         if (monitor != null) monitor.SendFilter(arg.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries));

@@ -50,6 +50,10 @@ namespace Servers
         public int GamePort { get; set; }
         /// <summary>Log monitor port sent as <c>ip</c>/<c>port</c> in <c>version</c>; 0 sends none.</summary>
         public int MonitorPort { get; set; }
+        /// <summary>"crc": files are served with their first byte changed (wrong CRC32); "http": file GETs answer 500; "": none.</summary>
+        public string Fault { get; set; } = "";
+        /// <summary>Upgrade server addresses (host:port as the client asks them) answered 502, as a proxy does for a server that is down.</summary>
+        public readonly List<string> DownHosts = new List<string>();
 
         /// <summary>Every POSTed request as parsed ({action, data, sign}).</summary>
         public readonly List<JsonData> Requests = new List<JsonData>();
@@ -59,6 +63,7 @@ namespace Servers
 
         public void Start()
         {
+            Content.Build(ContentDir);
             http.Start();
             Console.WriteLine("[upgrade] listening on {0} content {1}", Url, ContentDir);
         }
@@ -72,6 +77,11 @@ namespace Servers
 
         HttpResponse Handle(HttpRequest req)
         {
+            if (req.Host != null && DownHosts.Contains(req.Host))
+            {
+                Console.WriteLine("[upgrade] {0} is down: 502", req.Host);
+                return HttpResponse.Text("server down", 502);
+            }
             if (req.Method == "POST")
             {
                 HttpResponse r = HttpResponse.Text(Answer(req.BodyText));
@@ -82,6 +92,13 @@ namespace Servers
             byte[] data = path == "res_crc.txt" ? Encoding.UTF8.GetBytes(ResCrcText())
                 : path == "res_crc.zip" ? ResCrcZip() : ReadContent(path);
             lock (Downloads) Downloads.Add(path);
+            if (Fault == "http" || data != null && Fault == "crc")
+            {
+                Console.WriteLine("[upgrade] GET /{0} -> fault {1}", path, Fault);
+                if (Fault == "http") return HttpResponse.Text("fault", 500);
+                data = (byte[])data.Clone();
+                data[0] ^= 0xff;
+            }
             Console.WriteLine("[upgrade] GET /{0} -> {1}", path, data == null ? "404" : data.Length + " bytes");
             return data == null ? HttpResponse.Text("not found", 404) : HttpResponse.Bytes(data);
         }

@@ -356,7 +356,7 @@ namespace UnityEngine
             loaded.Clear(); entries.Clear(); destroyed = true;
         }
 
-        // Turns an asset file's bytes into an object of the asked type: text, a decoded PNG, or a blank placeholder named after the asset.
+        // Turns an asset file's bytes into an object of the asked type: text, a decoded PNG, or a blank placeholder named after the asset (a prefab filled by the builder registered for it).
         internal static Object MakeAsset(string name, string extension, byte[] bytes, Type type)
         {
             extension = extension.ToLowerInvariant();
@@ -371,7 +371,7 @@ namespace UnityEngine
                 if (!tex.LoadImage(bytes)) return null;
                 o = type == typeof(Sprite) ? (Object)Sprite.Create(tex, new Rect(0, 0, tex.width, tex.height), new Vector2(0.5f, 0.5f)) : tex;
             }
-            else if (type == typeof(GameObject)) { o = new GameObject(name, false) { isAsset = true }; }
+            else if (type == typeof(GameObject)) { o = new GameObject(name, false) { isAsset = true }; EngineLoop.BuildPrefab((GameObject)o); }
             else
             {
                 try { o = (Object)Activator.CreateInstance(type, true); }

@@ -28,14 +28,29 @@ namespace UnityEngine
         /// <summary>Registers the builder that creates the GameObjects of the named scene.</summary>
         public static void RegisterScene(string name, Action builder) { scenes[name] = builder; }
 
+        static readonly Dictionary<string, Action<GameObject>> prefabs = new Dictionary<string, Action<GameObject>>(StringComparer.OrdinalIgnoreCase);
+        /// <summary>Registers the builder that fills the prefab of that name (asset file name without extension) when a bundle loads it; like scenes, prefabs are not written.</summary>
+        public static void RegisterPrefab(string name, Action<GameObject> builder) { prefabs[name] = builder; }
+        // The objects the builder made belong to the asset, not to the scene.
+        internal static void BuildPrefab(GameObject asset)
+        {
+            Action<GameObject> build;
+            if (!prefabs.TryGetValue(asset.name, out build)) return;
+            build(asset);
+            foreach (var t in asset.GetComponentsInChildren<Transform>(true)) objects.Remove(t.gameObject);
+        }
+
         /// <summary>Runs one frame: Start, FixedUpdate (once a frame), Update, coroutines, LateUpdate, end-of-frame coroutines, destroys, scene activation.</summary>
         public static void Step(float deltaTime = 1f / 30f)
         {
+            var outer = SynchronizationContext.Current;
+            SynchronizationContext.SetSynchronizationContext(mainThread);
             Time.Advance(deltaTime);
             foreach (var op in operations.ToArray()) if (op.Poll()) operations.Remove(op);
             RunStarts();
             foreach (var c in Live()) Invoke(c, "FixedUpdate");
             foreach (var c in Live()) Invoke(c, "Update");
+            mainThread.Run();
             Coroutines.Tick(false);
             foreach (var c in Live()) Invoke(c, "LateUpdate");
             Coroutines.Tick(true);
@@ -43,6 +58,23 @@ namespace UnityEngine
                 if (Time.time >= d.Value) { destroyQueue.Remove(d); DestroyNow(d.Key); }
             ActivateScene();
             Input.EndFrame();
+            SynchronizationContext.SetSynchronizationContext(outer);
+        }
+
+        // The main thread's context during a frame: an await begun in a frame resumes on the player loop, after Update of a later frame.
+        static readonly MainThreadContext mainThread = new MainThreadContext();
+        class MainThreadContext : SynchronizationContext
+        {
+            readonly List<Action> posted = new List<Action>();
+            public override void Post(SendOrPostCallback d, object state) { lock (posted) posted.Add(() => d(state)); }
+            internal void Clear() { lock (posted) posted.Clear(); }
+            internal void Run()
+            {
+                Action[] batch;
+                lock (posted) { batch = posted.ToArray(); posted.Clear(); }
+                foreach (var a in batch)
+                    try { a(); } catch (Exception e) { Debug.LogException(e); }
+            }
         }
 
         /// <summary>Steps frames until <paramref name="until"/> is true (returns true), Application.Quit is called or maxFrames pass.</summary>
@@ -72,7 +104,7 @@ namespace UnityEngine
         {
             foreach (var go in objects.Where(g => g.transform.parent == null).ToArray()) DestroyNow(go);
             objects.Clear(); operations.Clear(); startQueue.Clear(); destroyQueue.Clear(); sceneLoads.Clear();
-            Coroutines.running.Clear();
+            Coroutines.running.Clear(); mainThread.Clear();
             QuitRequested = false; activeScene = "";
             Time.Reset(); Input.EndFrame(); PlayerPrefs.Reload(); RenderTexture.active = null;
         }
