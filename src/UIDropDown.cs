@@ -77,7 +77,7 @@ public class UIDropDown : Dropdown
             if (eventData.pointerCurrentRaycast.gameObject != item.gameObject)
             {
                 var handlers = ListPool<UnityEngine.Component>.Get();
-                eventData.pointerCurrentRaycast.gameObject.transform.GetComponents(typeof(IPointerClickHandler), handlers);
+                item.gameObject.transform.GetComponents(typeof(IPointerClickHandler), handlers);
                 if (handlers.Count > 0)
                 {
                     ExecuteEvents.Execute(item.gameObject, eventData, ExecuteEvents.pointerClickHandler);

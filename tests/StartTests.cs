@@ -57,6 +57,7 @@ public class StartTests : IDisposable
             Assert.Contains(upgrade.Requests, r => (string)r["action"] == "gateway");
             Assert.True(game.Accepted >= 1, "the gateway was not tested over TCP");
             Assert.True(Logged("main.lua appInit"));
+            Assert.NotNull((object)GameMgr.Instance.Reporter);
             Assert.Contains("\"Port\":" + game.Port, File.ReadAllText(Application.persistentDataPath + "/dynamicCfgData.dat"));
         }
         finally
