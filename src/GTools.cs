@@ -233,7 +233,7 @@ public class GTools {
 	}
 
 	public static void createFile(string path) {
-		File.Create(path);
+		File.Create(path).Close();
 	}
 
 	public static void writeFileFromString(string str, string filePath)
@@ -559,7 +559,7 @@ public class GTools {
 		float t = t1 + t2;
 
 		//水平方向的速度
-		float moveSpeed = (targetPoint - point1).magnitude / t; 
+		float moveSpeed = (point2 - point1).magnitude / t; 
         SchedulerMgr.Instance.CreateScheduler(go.GetInstanceID().ToString(), 0, 0, 0, () => {
 
 			float deltaTime = Time.deltaTime;

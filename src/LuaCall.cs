@@ -217,6 +217,7 @@ public class LuaCall
 	{
 		MessageInfo msg = new MessageInfo ();
 		msg.msgId = msgId;
+		msg.name = name;
 		msg.version = version;
 		msg.type = typeof(DefMessage);				
 		return MessageMgr.Instance.AddMessageInfo (msg);
@@ -659,7 +660,7 @@ public class LuaCall
 		{
 			for (int j = 0; j < background.height; j++)
 			{
-				if (i > offsetX && i < offsetX + watermark.width && j > offsetY && j < offsetY + watermark.height)
+				if (i >= offsetX && i < offsetX + watermark.width && j >= offsetY && j < offsetY + watermark.height)
 				{
 					Color backPixel = background.GetPixel(i, j);
 					Color waterPixel = watermark.GetPixel(i - offsetX, j - offsetY);
@@ -719,7 +720,7 @@ public class LuaCall
 				Vector2 pos = rectTransorm.position;
 				Vector2 sizeWorld = Vector2.Scale(new Vector2(rectTransorm.rect.width, rectTransorm.rect.height), rectTransorm.lossyScale);
 				sizeWorld.Scale(new Vector2(0.5f, 0.5f));
-				rect = new Rect(pos -sizeWorld, pos + sizeWorld);
+				rect = new Rect(pos -sizeWorld, sizeWorld * 2);
 				break;
 			case RenderMode.WorldSpace:
 				break;
