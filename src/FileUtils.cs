@@ -80,6 +80,8 @@ public class FileUtils
             if (content == null)
             {
                 content = GetBytesFromFile(fullName);
+                if (content == null)
+                    return null;
                 // Names ending in "luac" are stored zipped. The unzipped bytes are what get cached
                 // and counted in cacheLuaFileSize.
                 if (fullName.EndsWith("luac"))
@@ -94,6 +96,8 @@ public class FileUtils
         else
         {
             var content = GetBytesFromFile(fullName);
+            if (content == null)
+                return null;
             if (fullName.EndsWith("luac"))
                 content = ZipUtil.unzip(content);
             luaFileCache[cachefileName] = content;

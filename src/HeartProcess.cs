@@ -65,15 +65,16 @@ internal class HeartProcess : IDisposable
         HeartRequest heart = new HeartRequest();
         heart.uiTag = NetConstants.CURRENT_UI_TAG;
         message.message = heart;
-        sendWrapper.Send(message);
 
         // The send time moves only if the previous heartbeat was answered, so an unanswered one
-        // keeps its timeout counting from the earlier send.
+        // keeps its timeout counting from the earlier send. Both are set before sending, so a
+        // quick reply is not overwritten.
         if (mHeartParam.HeartCallback)
         {
             mHeartParam.LastHeardSendTime = _c.GetCurrentTime();
         }
         mHeartParam.HeartCallback = false;
+        sendWrapper.Send(message);
     }
 
     private void runSendHeartThread()
@@ -82,7 +83,6 @@ internal class HeartProcess : IDisposable
         if (mHeartParam.CurrentSendInvite == 0)
         {
             mHeartParam.CurrentSendInvite = _c.GetCurrentTime();
-            mHeartParam.LastHeardSendTime = 0;
         }
         while (true)
         {

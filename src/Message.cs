@@ -347,7 +347,7 @@ public class Message
                 else if (n == 5)
                 {
                     io.PutInt16(0);
-                    ICollection<Message> list = (ICollection<Message>)obj;
+                    ICollection list = (ICollection)obj;
                     int msg_len = 0;
                     if (_v.isNotEmpty(list))
                         msg_len = list.Count;

@@ -287,7 +287,7 @@ class MessageFieldInfo
 
 				else if (fieldTag == 5) // list<message>
 				{
-					if ((_v.isEmpty((System.Collections.Generic.ICollection<Message>)val)))
+					if ((_v.isEmpty((System.Collections.ICollection)val)))
 					{
 						return 0;
 					}

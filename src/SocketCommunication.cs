@@ -314,7 +314,7 @@ internal class SocketCommunication : ICommunication, IDisposable
             InstructData instData = NetConstants.Make(NetConstants.MODULE_SYS, NetConstants.ACTION_SYNC);
             sign = Md5Util.GetFromString(sign + NetConstants.SIGN_KEY);
 
-			if (_v.isNotNull (NetConstants.DEVICE_ID)) {
+			if (_v.isNotEmpty (NetConstants.DEVICE_ID)) {
 				sign = sign + "," + NetConstants.DEVICE_ID;
 			}
             instData.sessionid = sign;

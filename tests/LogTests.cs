@@ -187,7 +187,7 @@ public class LogTests : IDisposable
         LogMonitor m = StartMonitor(port);
         _l.isPrint = false;
         LogSender.Instance.Reconnect();
-        Wait(() => _l.isPrint);
+        Wait(() => _l.isPrint && m.ClientCount == 1);
         LogSender.Instance.Init(); // a live connection is kept
         _l.l("to the monitor");
         Wait(() => Msgs(m).Contains("to the monitor"));

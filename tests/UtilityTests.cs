@@ -243,6 +243,7 @@ public class UtilityTests : IDisposable
         Assert.False(ok.Value);
         Assert.Null(f.GetBytesFromFile(d + "missing.bin"));
         Assert.Equal("", f.ReadFileEnc(d + "missing.bin"));
+        Assert.Null(f.GetCacheLuaFile("missing", d + "missing.lua"));
     }
 
     [Fact]

@@ -127,8 +127,8 @@ namespace UnityEngine.Networking
     public class UnityWebRequestAsyncOperation : AsyncOperation
     {
         public UnityWebRequest webRequest { get; internal set; }
-        public override bool isDone { get { return webRequest.isDone; } }
         public override float progress { get { return webRequest.downloadProgress; } }
+        // isDone turns true at the start of the frame after the request ends (the player loop publishes it), never in the frame that sent it.
         internal override bool Poll() { if (!webRequest.isDone) return false; Complete(); return true; }
     }
 
