@@ -15,6 +15,7 @@ using UnityEngine.UI;
 /// the editor-style FileSystem mode (example/ has one), from elsewhere for the device mode.
 /// Example.exe --install &lt;server content folder&gt; [runFolder] [maxFrames] first installs the app's
 /// packaged StreamingAssets from the upgrade server's content, as a fresh install of the app.
+/// Names after [maxFrames] are buttons a player taps, in order, each once it shows.
 /// </summary>
 public static class Program
 {
@@ -34,12 +35,22 @@ public static class Program
         RegisterScenes();
 
         UnityEngine.SceneManagement.SceneManager.LoadSceneAsync("UpgradeScene");
-        EngineLoop.Run(() => false, maxFrames);
+        // The arguments after the frame count name buttons a player taps, in order, each once it shows.
+        Queue<string> taps = new Queue<string>(args.Skip(2));
+        EngineLoop.Run(() => { Tap(taps); return false; }, maxFrames);
         EngineLoop.SendApplicationQuit();
         Console.WriteLine(EngineLoop.QuitRequested ? "app quit" : "stopped after " + maxFrames + " frames");
         // As when a player process ends, the app's network threads end with it.
         Environment.Exit(0);
         return 0;
+    }
+
+    static void Tap(Queue<string> taps)
+    {
+        GameObject button = taps.Count > 0 ? GameObject.Find(taps.Peek()) : null;
+        if (button == null || !button.activeInHierarchy || button.GetComponent<TouchEventListener>() == null) return;
+        Console.WriteLine("tap " + taps.Dequeue());
+        ExecuteEvents.Execute(button, new PointerEventData(EventSystem.current), ExecuteEvents.pointerClickHandler);
     }
 
     /// <summary>The builders of the scenes the app loads, by scene name.</summary>
