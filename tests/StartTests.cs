@@ -21,6 +21,8 @@ public class StartTests : IDisposable
         _l.isPrint = true;
         PlayerPrefs.DeleteAll();
         File.Delete(Application.persistentDataPath + "/dynamicCfgData.dat");
+        // A fresh UpgradeMgr, as in a new process (its gateway attempts count for the process).
+        typeof(UpgradeMgr).GetField("s_instance", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
         GameMgr.Instance.SearchPaths.Clear();
         GameMgr.RunModeData.ResourceMode = ResourceRunMode.FileSystem.ToString();
         GameMgr.RunModeData.Entrance = "Deploy";
