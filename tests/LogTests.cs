@@ -60,7 +60,7 @@ public class LogTests : IDisposable
         PlayerPrefs.SetString("monitor", "{\"ip\":\"127.0.0.1\",\"port\":" + m.Port + "}");
         _l.isPrint = false;
         LogSender.Instance.Init();
-        Wait(() => _l.isPrint);
+        Wait(() => _l.isPrint && m.ClientCount > 0); // the monitor has taken the client too
         return m;
     }
 
