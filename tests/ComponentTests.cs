@@ -35,15 +35,7 @@ public class ComponentTests : IDisposable
         return rt.gameObject.AddComponent<T>();
     }
 
-    // The Lua side as the game starts it (FileSystem mode, main.lua from the data path).
-    static LuaEnv StartLua()
-    {
-        var gm = GameMgr.Instance;
-        GameMgr.RunModeData.ResourceMode = "FileSystem";
-        gm.InitSearchPath();
-        LuaMgr.Instance.Init();
-        return LuaMgr.Instance.Env;
-    }
+    static LuaEnv StartLua() { return TestEnv.StartLua(); }
 
     public void Dispose()
     {

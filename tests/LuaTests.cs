@@ -23,14 +23,11 @@ public class LuaTests : IDisposable
     public LuaTests()
     {
         TestEnv.Fresh();
-        GameMgr gameMgr = GameMgr.Instance;
+        GameMgr gameMgr = GameMgr.Instance; // sets RunModeData
         mode = GameMgr.RunModeData.ResourceMode;
-        GameMgr.RunModeData.ResourceMode = ResourceRunMode.FileSystem.ToString();
-        gameMgr.InitSearchPath();
         _l.isPrint = true;
         Console.SetOut(log);
-        LuaMgr.Instance.Init();
-        env = LuaMgr.Instance.Env;
+        env = TestEnv.StartLua();
     }
 
     public void Dispose()

@@ -25,12 +25,8 @@ public class NetworkTests : IDisposable
     public NetworkTests()
     {
         TestEnv.Fresh();
-        GameMgr gameMgr = GameMgr.Instance;
-        GameMgr.RunModeData.ResourceMode = ResourceRunMode.FileSystem.ToString();
-        gameMgr.InitSearchPath();
         NotifyCenter.Instance.Dispose();
-        LuaMgr.Instance.Init();
-        env = LuaMgr.Instance.Env;
+        env = TestEnv.StartLua();
         server.Start();
         Lua(@"
             B, C = CS.InstructionBrideg.Instance, CS.LuaCall

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text;
-using ICSharpCode.SharpZipLib.Zip;
 using UnityEngine;
 using XLua;
 using Xunit;
@@ -20,11 +19,7 @@ public class RuntimeTests : IDisposable
     public RuntimeTests()
     {
         TestEnv.Fresh();
-        var gm = GameMgr.Instance;
-        GameMgr.RunModeData.ResourceMode = "FileSystem";
-        gm.InitSearchPath();
-        LuaMgr.Instance.Init();
-        lua = LuaMgr.Instance.Env;
+        lua = TestEnv.StartLua();
         Do("events = {}");
     }
 
@@ -62,17 +57,10 @@ public class RuntimeTests : IDisposable
             { "assets/audio/bgm.mp3", new byte[0] },
             { "assets/audio/boss.mp3", new byte[0] },
             { "assets/audio/hit.wav", new byte[0] },
-            { "assets/scripts.bytes", Pack("test.Enemy", LuaClass("Enemy"), "test.Panel", LuaClass("Panel")) },
+            { "assets/scripts.bytes", Servers.Content.ScriptPack(new Dictionary<string, byte[]> { { "test.Enemy", Encoding.UTF8.GetBytes(LuaClass("Enemy")) }, { "test.Panel", Encoding.UTF8.GetBytes(LuaClass("Panel")) } }) },
         };
-        var zip = new MemoryStream();
-        using (var z = new ZipOutputStream(zip))
-            foreach (var a in assets)
-            {
-                z.PutNextEntry(new ZipEntry(a.Key));
-                z.Write(a.Value, 0, a.Value.Length);
-            }
         string path = Path.Combine(TestEnv.Root, "runtime.ab");
-        File.WriteAllBytes(path, new byte[32].Concat(zip.ToArray()).ToArray());
+        File.WriteAllBytes(path, Servers.Content.Bundle(assets));
         GameMgr.RunModeData.ResourceMode = "VirtualSystem";
         LuaMgr.Instance.getObj().GetComponent<LuaSvrGameObject>().StartCoroutine(ResourceMgr.Instance.LoadBundle("runtime", path));
         TestEnv.RunUntil(() => ResourceMgr.Instance.GetABLoader("runtime") != null);
@@ -84,21 +72,6 @@ public class RuntimeTests : IDisposable
             "function " + name + ":start(p) self.param = p; _G.events[#_G.events + 1] = 'start " + name + "' end\n" +
             "function " + name + ":restart(p) self.param = p; _G.events[#_G.events + 1] = 'restart " + name + "' end\n" +
             "function " + name + ":ondestroy() _G.events[#_G.events + 1] = 'destroy " + name + "' end\n";
-    }
-
-    // The bundle script pack: a count, then (name length, name, content length, content) each.
-    static byte[] Pack(params string[] nameThenSource)
-    {
-        var ms = new MemoryStream();
-        var w = new BinaryWriter(ms);
-        w.Write(nameThenSource.Length / 2);
-        foreach (var s in nameThenSource)
-        {
-            var b = Encoding.UTF8.GetBytes(s);
-            w.Write(b.Length);
-            w.Write(b);
-        }
-        return ms.ToArray();
     }
 
     // ---- 1. timers -------------------------------------------------------------------------

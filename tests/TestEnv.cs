@@ -46,6 +46,16 @@ static class TestEnv
         if (port != UpgradePort) throw new InvalidOperationException("Mono reads http_proxy once per run: start the upgrade stand-in on TestEnv.UpgradePort (" + UpgradePort + ")");
     }
 
+    /// <summary>The Lua side as the game starts it: FileSystem mode, main.lua from the data path.</summary>
+    public static XLua.LuaEnv StartLua()
+    {
+        GameMgr gameMgr = GameMgr.Instance;
+        GameMgr.RunModeData.ResourceMode = ResourceRunMode.FileSystem.ToString();
+        gameMgr.InitSearchPath();
+        LuaMgr.Instance.Init();
+        return LuaMgr.Instance.Env;
+    }
+
     /// <summary>Steps frames until the condition holds; fails the test when it never does.</summary>
     public static void RunUntil(Func<bool> until, int maxFrames = 600)
     {

@@ -32,10 +32,7 @@ public class UtilityTests : IDisposable
 
     static void Lua()
     {
-        var gm = GameMgr.Instance;
-        GameMgr.RunModeData.ResourceMode = "FileSystem";
-        gm.InitSearchPath();
-        LuaMgr.Instance.Init();
+        TestEnv.StartLua();
     }
 
     static object[] Do(string chunk) => LuaMgr.Instance.Env.DoString(chunk);
