@@ -142,7 +142,7 @@ public class IoBuffer
             else
             {
                 this.Put((byte)((value & 0x7f) | 0x80));
-                value >>= 7;
+                value = (Int32)((UInt32)value >> 7);
             }
         }
     }
@@ -280,7 +280,7 @@ public class IoBuffer
     {
         Int32 value = GetVarint();
         // Reverses the zigzag mapping: 1 -> -1, 2 -> 1.
-        Int32 result = (value >> 1) ^ -(value & 1);
+        Int32 result = (Int32)((UInt32)value >> 1) ^ -(value & 1);
         return result | 0;
     }
 

@@ -72,6 +72,7 @@ public class UpgradeMgr {
 
 	public void Start()
 	{
+		connectGatewayCount = 0;
 		UpgradeMgr.Instance.UpgradeLayer.ResetProgress();
 		UpgradeMgr.Instance.UpgradeLayer.LoadFinished = new Action(Finished);
 		UpgradeMgr.Instance.UpgradeLayer.GatewayFinished = false;

@@ -101,7 +101,7 @@ public class NetworkTests : IDisposable
         C.AddMessageListField(1201, 'items', 6, 2101)
         C.AddMessageIntArrayField(1201, 'ids', 7)
         C.AddMessageStringArrayField(1201, 'tags', 8)
-        function bag() return { ver = 1, count = 7, big = 1234567890123, delta = -42, title = '标题 title',
+        function bag() return { ver = 1, count = 7, big = 1234567890123, delta = -2147483648, title = '标题 title',
             best = { id = 1, name = 'one' }, items = { { id = 2, name = 'two' }, { id = 3, name = 'three' } },
             ids = { 5, 300, 70000 }, tags = { 'a', 'bb' } } end
         -- the first field of a that b lacks or holds otherwise, nil when every one matches

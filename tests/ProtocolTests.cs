@@ -26,7 +26,7 @@ public class ProtocolTests
     {
         IoBuffer io = new IoBuffer(0);
         int[] ints = { 0, 1, 127, 128, 300, int.MaxValue };
-        int[] signed = { 0, -1, 1, -64, 64, 1 << 29, -(1 << 29) };
+        int[] signed = { 0, -1, 1, -64, 64, 1 << 29, -(1 << 29), 1 << 30, int.MaxValue, -(1 << 30) - 1, int.MinValue };
         foreach (int v in ints) io.PutVarint(v);
         foreach (int v in signed) io.PutVarintZipzap(v);
         io.putVarlong(long.MaxValue);

@@ -227,6 +227,25 @@ public class UpgradeTests : IDisposable
     }
 
     [Fact]
+    public void EachCheckAfterTheCfgIsDroppedAsksTheGatewayAgainFromItsFirstTry()
+    {
+        int gateways = 0;
+        upgrade.RequestReceived += r => { if ((string)r["action"] == "gateway") gateways++; };
+        Begin(1);
+        for (int check = 1; check <= 5; check++)
+        {
+            if (check > 1)
+            {
+                AppMgr.DelCfgFile();
+                LuaCall.RestartApp();
+            }
+            Net(() => gateways == check);
+            Fast(() => GameMgr.Instance.SceneMonoBehaviour is StartScene);
+            Assert.Equal(game.Port, UpgradeMgr.Instance.DynamicCfg.GatewayServer.Port);
+        }
+    }
+
+    [Fact]
     public void NewPackageDropsCachedCfgAndPackagedDownloadsAndADbCrcMismatchWipesTheWritableFolder()
     {
         string s = Application.streamingAssetsPath + "/";
