@@ -128,6 +128,31 @@ public class LuaTests : IDisposable
     }
 
     [Fact]
+    public void TypeofAddsTheProjectsComponentsAndLuaTablesBecomeLists()
+    {
+        env.DoString(@"
+            local go = CS.UnityEngine.GameObject('typed')
+            go:AddComponent(typeof(CS.UnityEngine.UI.Image))
+            CS.LuaCall.AddComponent(go, typeof(CS.UIDrag))
+            go:AddComponent(typeof(CS.UISimpleRotate)).RotateSpeed = 90
+            local terrain = go:AddComponent(typeof(CS.TerrainRolling))
+            terrain.terrainList = { CS.UnityEngine.GameObject('T0'), CS.UnityEngine.GameObject('T1') }
+            poly = CS.UnityEngine.GameObject('poly'):AddComponent(typeof(CS.UIPolygon))
+            local V = CS.UnityEngine.Vector3
+            poly:AddVertsAmdTriangles({ V.zero, V(0, 10, 0), V(10, 0, 0) }, { 0, 1, 2, 0, 2, 1 })
+            wrong = select(2, pcall(poly.AddVertsAmdTriangles, poly, { 'up' }, { 0 }))");
+        GameObject go = GameObject.Find("typed");
+        Assert.NotNull(go.GetComponent<UIDrag>());
+        Assert.Equal(new[] { "T0", "T1" }, go.GetComponent<TerrainRolling>().terrainList.ConvertAll(t => t.name));
+        Assert.Contains("c# exception", env.Global.Get<string>("wrong"));
+
+        EngineLoop.Step();
+        Assert.Equal(3, env.Global.Get<UIPolygon>("poly").mesh.currentVertCount);
+        Assert.True(go.transform.localEulerAngles.z > 300); // rotated clockwise on the player loop
+        Assert.True(GameObject.Find("T0").transform.localPosition.y < 0);
+    }
+
+    [Fact]
     public void LuaBehaviourDrivesTheScriptTableThroughLuaScriptItf()
     {
         string dir = Path.Combine(TestEnv.Root, "lua") + "/";

@@ -27,6 +27,7 @@ namespace XLua
         // installer and the weak cache of object userdata.
         const string Helpers = @"
 local E = ...
+function typeof(cls) return cls.UnderlyingSystemType end -- the global: a class table's System.Type
 local function chk(...) if ... == E then error((select(2, ...)), 2) end return ... end
 return function(f) return function(...) return chk(f(...)) end end,
   function(m, g, fb) return function(o, k) local v = m[k] if v ~= nil then return v end v = g[k] if v then return v(o) end return fb(o, k) end end,

@@ -199,7 +199,7 @@ namespace XLua
                 case LuaTypes.LUA_TBOOLEAN: return t == typeof(bool);
                 case LuaTypes.LUA_TFUNCTION: return t == typeof(LuaFunction) || typeof(Delegate).IsAssignableFrom(t);
                 case LuaTypes.LUA_TTABLE: // classes only through Get<T>, never to pick an overload
-                    return t.IsAssignableFrom(typeof(LuaTable)) || t.IsInterface || t.IsArray || t.IsValueType && !t.IsPrimitive && !t.IsEnum;
+                    return t.IsAssignableFrom(typeof(LuaTable)) || t.IsInterface || t.IsArray || IsList(t) || t.IsValueType && !t.IsPrimitive && !t.IsEnum;
                 case LuaTypes.LUA_TUSERDATA: return IsCSObj(L, idx) && t.IsInstanceOfType(FastGetCSObj(L, idx));
             }
             return false;
@@ -274,12 +274,14 @@ namespace XLua
             return create(Ref(L, idx), luaEnv);
         }
 
-        // A table to an array (by its sequence) or to a class/struct (by its public fields and properties).
+        static bool IsList(Type t) { return t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>); }
+
+        // A table to an array or a List<T> (by its sequence) or to a class/struct (by its public fields and properties).
         object TableTo(IntPtr L, int idx, Type t)
         {
-            if (t.IsArray)
+            if (t.IsArray || IsList(t))
             {
-                Type et = t.GetElementType();
+                Type et = t.IsArray ? t.GetElementType() : t.GetGenericArguments()[0];
                 var array = Array.CreateInstance(et, (int)LuaAPI.lua_rawlen(L, idx));
                 for (int i = 0; i < array.Length; i++)
                 {
@@ -287,7 +289,7 @@ namespace XLua
                     array.SetValue(GetObject(L, -1, et), i);
                     LuaAPI.lua_settop(L, -2);
                 }
-                return array;
+                return t.IsArray ? array : Activator.CreateInstance(t, new object[] { array });
             }
             object o = Activator.CreateInstance(t);
             foreach (var m in t.GetMembers(Inst))

@@ -84,6 +84,9 @@ namespace XLua
             SetMade(L, translator, meta, "__newindex", translator.newindexRef, new[] { setters }, translator.ClassNewIndexer(type, Ref(L, setters)));
             LuaAPI.lua_pushvalue(L, meta);
             LuaAPI.lua_setmetatable(L, cls);
+            LuaAPI.lua_pushstring(L, "UnderlyingSystemType"); // what typeof(cls) gives
+            translator.Push(L, type);
+            LuaAPI.lua_rawset(L, cls);
             translator.SetClassRef(type, Ref(L, cls));
             LuaAPI.lua_settop(L, cls - 1);
         }
