@@ -66,6 +66,8 @@ public static class Program
         {
             LoadingLayer l = go.AddComponent<LoadingLayer>();
             l.proBar = Ui<Image>("ProBar", go.transform);
+            l.proBar.type = Image.Type.Filled; // a filled bar that starts empty
+            l.proBar.fillAmount = 0;
             l.txtPro = Ui<Text>("TxtPro", go.transform);
             l.txtTip = Ui<Text>("TxtTip", go.transform);
             l.node = Ui("Node", go.transform);

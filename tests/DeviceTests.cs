@@ -108,6 +108,20 @@ public class DeviceTests : IDisposable
         finally { EngineLoop.Paced = false; }
     }
 
+    // A bundle's file as the package and res_crc.txt name it.
+    static string ResName(string bundle)
+    {
+        string md5 = Md5Util.GetFromString(bundle.Replace("/", "_")) + ".abc";
+        return md5.Substring(0, 2) + "/" + md5;
+    }
+
+    void Restart()
+    {
+        lock (console) log.GetStringBuilder().Clear();
+        LuaCall.RestartApp();
+        RunUntil(() => Logged("main.lua main LOGIN"), 20000);
+    }
+
     static IEnumerator Then(IEnumerator routine, Action done)
     {
         yield return routine;
@@ -166,7 +180,7 @@ public class DeviceTests : IDisposable
     public void ADownloadedCopyWinsOverThePackagedOneUntilTheServerGoesBackToIt()
     {
         Boot(() => Source("frame/extra.lua", "return 1"));
-        string downloaded = Writable + "resdata/script/frame.ab";
+        string downloaded = Writable + "resdata/" + ResName("script/frame.ab");
         Assert.Equal(downloaded, ResourceDownloadMgr.Instance.GetRealFilePath("script/frame.ab"));
         Assert.StartsWith(Packaged, ResourceDownloadMgr.Instance.GetRealFilePath("script/main.ab"));
 
@@ -174,14 +188,27 @@ public class DeviceTests : IDisposable
         File.Delete(Path.Combine(content, "lua/frame/extra.lua"));
         Content.Build(content);
         server.ResVer = 2;
-        lock (console) log.GetStringBuilder().Clear();
-        LuaCall.RestartApp();
-        RunUntil(() => Logged("main.lua main LOGIN"), 20000);
+        Restart();
 
         Assert.False(File.Exists(downloaded));
         Assert.DoesNotContain("script/frame.ab", File.ReadAllText(Writable + "downloadRes.dat"));
         Assert.StartsWith(Packaged, ResourceDownloadMgr.Instance.GetRealFilePath("script/frame.ab"));
         Assert.Empty(ResourceMgr.Instance.LoadScript("frame.extra"));
+    }
+
+    [Fact]
+    public void AChangedUpgradeSceneBundleIsDownloadedUnderItsPackagedNameAndLoadedOnTheNextStart()
+    {
+        Boot();
+        const string bundle = "skins/default/res/upgrade_pfb.ab";
+        File.WriteAllBytes(Path.Combine(content, "bundles", bundle), Content.Bundle(new Dictionary<string, byte[]> { { "assets/modular/skins/default/res/upgrade/upgradebglayer.prefab", new byte[2] } }));
+        server.ResVer = 2;
+        Restart();
+        string downloaded = Writable + "resdata/" + ResName(bundle);
+        Assert.True(File.Exists(downloaded));
+
+        Restart();
+        Assert.True(Logged("assetBundleName:" + bundle + ",realFilePath:" + downloaded));
     }
 
     [Fact]
@@ -198,7 +225,7 @@ public class DeviceTests : IDisposable
         RunUntil(() => ui() != null && ui().txtErrorMsg.text != "");
         Assert.True(ui().errorNode.activeSelf);
         Assert.Contains("games/extra.ab", ui().txtErrorMsg.text);
-        Assert.Contains("bundles/games/extra.ab", server.Downloads);
+        Assert.Contains("bundles/" + ResName("games/extra.ab"), server.Downloads); // asked for, not found
         Assert.Equal(0L, Lua<long>("done"));
     }
 
@@ -225,6 +252,10 @@ public class DeviceTests : IDisposable
         RunUntil(() => Logged("main.lua loadingScene LOADING"));
         Assert.Equal("MainScene", SceneManager.GetActiveScene().name);
         Assert.Equal("loading", LoadingScene.loadingLayer.txtTip.text);
+        Assert.True(LoadingScene.loadingLayer.gameObject.activeSelf); // the bar climbs from empty
+        Assert.InRange(int.Parse(LoadingScene.loadingLayer.txtPro.text.TrimEnd('%')), 1, 99);
+        Lua("CS.LuaCall.SetLoadingProgress(100)");
+        RunUntil(() => !LoadingScene.loadingLayer.gameObject.activeSelf);
         Assert.NotNull(ResourceMgr.Instance.GetABLoader("scene/mainscene.ab"));
         Assert.Null(ResourceMgr.Instance.GetABLoader("games/extra.ab"));
     }

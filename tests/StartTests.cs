@@ -59,7 +59,8 @@ public class StartTests : IDisposable
             Assert.Contains(upgrade.Requests, r => (string)r["action"] == "gateway");
             Assert.True(game.Accepted >= 1, "the gateway was not tested over TCP");
             Assert.True(Logged("main.lua appInit"));
-            Assert.NotNull((object)GameMgr.Instance.Reporter);
+            LuaMgr.Instance.Env.DoString("CS.DynamicCfgCall.ShowScreenLog()");
+            Assert.True(Logged("Reporter: log window shown"));
             Assert.Contains("\"Port\":" + game.Port, File.ReadAllText(Application.persistentDataPath + "/dynamicCfgData.dat"));
         }
         finally

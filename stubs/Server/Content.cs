@@ -50,8 +50,8 @@ namespace Servers
         /// <summary>A 2x2 RGBA PNG: red and green on its first (top) row, blue and white below.</summary>
         public static readonly byte[] Png = Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAIAAAACCAYAAABytg0kAAAAEklEQVR42mP4z8DwHwyBNBgAAEnICfcD2WTxAAAAAElFTkSuQmCC");
 
-        /// <summary>Builds every bundle into <c>&lt;contentDir&gt;/bundles/</c>.</summary>
-        public static void Build(string contentDir)
+        /// <summary>Builds every bundle into <c>&lt;contentDir&gt;/bundles/</c>; without assets, only the script bundles.</summary>
+        public static void Build(string contentDir, bool assets = true)
         {
             var lua = new SortedDictionary<string, byte[]>(StringComparer.Ordinal);
             foreach (string root in new[] { Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Modular"), Path.Combine(contentDir, "lua") })
@@ -63,9 +63,10 @@ namespace Servers
                 var pack = lua.Where(kv => s == "main" ? !kv.Key.Contains("/") : kv.Key.StartsWith(s + "/")).ToDictionary(kv => kv.Key.Replace('/', '.'), kv => kv.Value);
                 Write(contentDir, "script/" + s + ".ab", new Dictionary<string, byte[]> { { "assets/modular/script/" + s + ".bytes", ScriptPack(pack) } });
             }
-            foreach (var b in Assets)
-                Write(contentDir, b.Key, b.Value.ToDictionary(a => a, a => a.EndsWith(".png") ? Png : Encoding.UTF8.GetBytes(a)));
-            Console.WriteLine("[content] {0} bundles, {1} Lua files", Scripts.Length + Assets.Count, lua.Count);
+            if (assets)
+                foreach (var b in Assets)
+                    Write(contentDir, b.Key, b.Value.ToDictionary(a => a, a => a.EndsWith(".png") ? Png : Encoding.UTF8.GetBytes(a)));
+            Console.WriteLine("[content] {0} bundles, {1} Lua files", Scripts.Length + (assets ? Assets.Count : 0), lua.Count);
         }
 
         static void Write(string contentDir, string name, Dictionary<string, byte[]> assets)

@@ -74,8 +74,8 @@ commands: status <n> | notice <text> | resver <n> | fault <crc|http|none> | down
                     case "notice":
                         if (upgrade != null) upgrade.Notice = arg;
                         break;
-                    case "resver":
-                        if (upgrade != null) upgrade.ResVer = n;
+                    case "resver": // a new resource version: the script bundles are built again from the edited Lua
+                        if (upgrade != null) { Content.Build(upgrade.ContentDir, false); upgrade.ResVer = n; }
                         break;
                     case "fault":
                         if (upgrade != null) upgrade.Fault = arg == "none" ? "" : arg;

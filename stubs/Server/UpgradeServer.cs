@@ -12,8 +12,9 @@ namespace Servers
     /// <summary>
     /// Content folder: <c>*.zip</c> at its top are the resources of status 4, <see cref="Installer"/> the
     /// installer of status 3, files under <c>bundles/</c> are listed in the generated <c>res_crc.txt</c>
-    /// (name = path below bundles/). Status 4 also lists a generated <c>res_crc.zip</c> holding
-    /// <c>res_crc.txt</c>, which the client unzips into its writable folder.
+    /// (name = path below bundles/, file = the packaged MD5 name, also the path it is served at). Status 4
+    /// also lists a generated <c>res_crc.zip</c> holding <c>res_crc.txt</c>, which the client unzips into
+    /// its writable folder.
     /// </summary>
     public class UpgradeServer
     {
@@ -57,7 +58,7 @@ namespace Servers
 
         /// <summary>Every POSTed request as parsed ({action, data, sign}).</summary>
         public readonly List<JsonData> Requests = new List<JsonData>();
-        /// <summary>Paths of the GETs served (found or not).</summary>
+        /// <summary>Paths of the GETs served (found or not; a bundle found by its file name is recorded by its plain path).</summary>
         public readonly List<string> Downloads = new List<string>();
         public event Action<JsonData> RequestReceived;
 
@@ -89,6 +90,9 @@ namespace Servers
                 return r;
             }
             string path = req.Path.TrimStart('/');
+            // A bundle is asked for by the name res_crc.txt gives its file, and served from its plain path.
+            string bundle = Bundles().FirstOrDefault(rel => "bundles/" + ResName(rel) == path);
+            if (bundle != null) path = "bundles/" + bundle;
             byte[] data = path == "res_crc.txt" ? Encoding.UTF8.GetBytes(ResCrcText())
                 : path == "res_crc.zip" ? ResCrcZip() : ReadContent(path);
             lock (Downloads) Downloads.Add(path);
@@ -207,27 +211,38 @@ namespace Servers
             return r.ToJson();
         }
 
+        /// <summary>The bundles' paths below bundles/, in order.</summary>
+        IEnumerable<string> Bundles()
+        {
+            string dir = Path.Combine(ContentDir, "bundles");
+            return Directory.Exists(dir)
+                ? Directory.GetFiles(dir, "*", SearchOption.AllDirectories).Select(f => f.Substring(dir.Length + 1).Replace('\\', '/')).OrderBy(f => f, StringComparer.Ordinal)
+                : Enumerable.Empty<string>();
+        }
+
+        /// <summary>A bundle's file name as the package names it (UpgradeLayer.GetRealFileName): xx/&lt;md5 of the name with _ for /&gt;.abc.</summary>
+        static string ResName(string rel)
+        {
+            string md5 = Util.Md5(rel.Replace("/", "_")) + ".abc";
+            return md5.Substring(0, 2) + "/" + md5;
+        }
+
         /// <summary>The resource list ResourceDownloadMgr.LoadCfg parses: domain + one entry per file under bundles/.</summary>
         public string ResCrcText()
         {
             JsonData list = new JsonData();
             list.SetJsonType(JsonType.Array);
-            string dir = Path.Combine(ContentDir, "bundles");
-            if (Directory.Exists(dir))
+            foreach (string rel in Bundles())
             {
-                foreach (string f in Directory.GetFiles(dir, "*", SearchOption.AllDirectories).OrderBy(f => f, StringComparer.Ordinal))
-                {
-                    string rel = f.Substring(dir.Length + 1).Replace('\\', '/');
-                    byte[] b = File.ReadAllBytes(f);
-                    JsonData e = new JsonData();
-                    e["Name"] = rel;
-                    e["FileName"] = rel;
-                    e["FileSize"] = b.Length;
-                    e["FilePath"] = "bundles/";
-                    e["FileCrc"] = Util.Crc32(b).ToString();
-                    e["IssueVer"] = ResVer;
-                    list.Add(e);
-                }
+                byte[] b = ReadContent("bundles/" + rel);
+                JsonData e = new JsonData();
+                e["Name"] = rel;
+                e["FileName"] = ResName(rel);
+                e["FileSize"] = b.Length;
+                e["FilePath"] = "bundles/";
+                e["FileCrc"] = Util.Crc32(b).ToString();
+                e["IssueVer"] = ResVer;
+                list.Add(e);
             }
             JsonData root = new JsonData();
             root["domain"] = Url;

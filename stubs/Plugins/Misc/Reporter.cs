@@ -6,6 +6,12 @@ public class Reporter : MonoBehaviour
     /// <summary>True while the log window is shown.</summary>
     public bool show;
 
+    // The log window outlives the scene that made it.
+    void Awake()
+    {
+        DontDestroyOnLoad(gameObject);
+    }
+
     public void doShow()
     {
         show = true;
