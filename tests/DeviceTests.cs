@@ -108,13 +108,6 @@ public class DeviceTests : IDisposable
         finally { EngineLoop.Paced = false; }
     }
 
-    // A bundle's file as the package and res_crc.txt name it.
-    static string ResName(string bundle)
-    {
-        string md5 = Md5Util.GetFromString(bundle.Replace("/", "_")) + ".abc";
-        return md5.Substring(0, 2) + "/" + md5;
-    }
-
     void Restart()
     {
         lock (console) log.GetStringBuilder().Clear();
@@ -180,7 +173,7 @@ public class DeviceTests : IDisposable
     public void ADownloadedCopyWinsOverThePackagedOneUntilTheServerGoesBackToIt()
     {
         Boot(() => Source("frame/extra.lua", "return 1"));
-        string downloaded = Writable + "resdata/" + ResName("script/frame.ab");
+        string downloaded = Writable + "resdata/" + UpgradeServer.ResName("script/frame.ab");
         Assert.Equal(downloaded, ResourceDownloadMgr.Instance.GetRealFilePath("script/frame.ab"));
         Assert.StartsWith(Packaged, ResourceDownloadMgr.Instance.GetRealFilePath("script/main.ab"));
 
@@ -204,7 +197,7 @@ public class DeviceTests : IDisposable
         File.WriteAllBytes(Path.Combine(content, "bundles", bundle), Content.Bundle(new Dictionary<string, byte[]> { { "assets/modular/skins/default/res/upgrade/upgradebglayer.prefab", new byte[2] } }));
         server.ResVer = 2;
         Restart();
-        string downloaded = Writable + "resdata/" + ResName(bundle);
+        string downloaded = Writable + "resdata/" + UpgradeServer.ResName(bundle);
         Assert.True(File.Exists(downloaded));
 
         Restart();
@@ -225,7 +218,7 @@ public class DeviceTests : IDisposable
         RunUntil(() => ui() != null && ui().txtErrorMsg.text != "");
         Assert.True(ui().errorNode.activeSelf);
         Assert.Contains("games/extra.ab", ui().txtErrorMsg.text);
-        Assert.Contains("bundles/" + ResName("games/extra.ab"), server.Downloads); // asked for, not found
+        Assert.Contains("bundles/" + UpgradeServer.ResName("games/extra.ab"), server.Downloads); // asked for, not found
         Assert.Equal(0L, Lua<long>("done"));
     }
 

@@ -221,7 +221,7 @@ namespace Servers
         }
 
         /// <summary>A bundle's file name as the package names it (UpgradeLayer.GetRealFileName): xx/&lt;md5 of the name with _ for /&gt;.abc.</summary>
-        static string ResName(string rel)
+        public static string ResName(string rel)
         {
             string md5 = Util.Md5(rel.Replace("/", "_")) + ".abc";
             return md5.Substring(0, 2) + "/" + md5;
