@@ -38,18 +38,22 @@ public class LogClient:IDisposable
             IPAddress ipAddress = IPAddress.Parse(ip);
             IPEndPoint ipEndpoint = new IPEndPoint(ipAddress, port);
             Connected = false;
-            mSocket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
+            if (mSocket != null)
+            {
+                mSocket.Close();
+            }
+            Socket socket = mSocket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
             // Connects on a worker thread so the caller never blocks. Success starts the receive
             // thread and sets Connected.
             Thread connectThread = new Thread(
                 delegate () {
                     try
                     {
-                        mSocket.Connect(ipEndpoint);
-                        mReciveThread = new Thread(new ThreadStart(RunReceiveThread));
-                        mReciveThread.Start();
+                        socket.Connect(ipEndpoint);
                         mIsThreadRunning = true;
                         Connected = true;
+                        mReciveThread = new Thread(new ThreadStart(RunReceiveThread));
+                        mReciveThread.Start();
                         _l.w("日志监控连接成功:{0}:{1}", ip, port);
                         _l.isPrint = true;
                     }
@@ -138,13 +142,18 @@ public class LogClient:IDisposable
                             }
                             Thread.Sleep(5);
                         }
-                        while (mIsThreadRunning);
+                        while (mIsThreadRunning && receiveNum > 0);
                     }
                     else
                     {
                         _l.e("接受信息位数不对");
                         break;
                     }
+                }
+                else if (receiveNum == 0)
+                {
+                    // The monitor closed the connection.
+                    break;
                 }
             }
             catch (Exception ex)
@@ -178,7 +187,8 @@ public class LogClient:IDisposable
     }
 
     /// <summary>
-    /// The receive thread is aborted first. The socket is shut down only if it is still connected.
+    /// The receive thread is aborted first. The socket is shut down only if it is still connected,
+    /// and closed either way.
     /// </summary>
     public void Dispose()
     {
@@ -194,11 +204,10 @@ public class LogClient:IDisposable
             {
                 return;
             }
-            if (!mSocket.Connected)
+            if (mSocket.Connected)
             {
-                return;
+                mSocket.Shutdown(SocketShutdown.Both);
             }
-            mSocket.Shutdown(SocketShutdown.Both);
             mSocket.Close();
             _l.l("socket close.");
         }

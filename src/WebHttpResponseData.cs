@@ -17,8 +17,8 @@ public class WebHttpResponseData
         {
             if (_v.isNotEmpty(data))
             {
-                this.rawData = data;
                 this.Data = JsonMapper.ToObject(data);
+                this.rawData = data;
             }
             else
             {

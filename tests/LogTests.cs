@@ -196,6 +196,15 @@ public class LogTests : IDisposable
     }
 
     [Fact]
+    public void AMonitorThatClosesTheConnectionLeavesTheClientDisconnected()
+    {
+        LogMonitor m = Connected(StartMonitor());
+        LogClient client = (LogClient)typeof(LogSender).GetField("logClient", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(LogSender.Instance);
+        m.Stop();
+        Wait(() => !client.Connected);
+    }
+
+    [Fact]
     public void CollectedEventsArePostedSignedInBatchesOfFiftyEveryFiveSeconds()
     {
         Collector collector = new Collector(0, "app-secret");
@@ -257,7 +266,7 @@ public class LogTests : IDisposable
     }
 
     [Fact]
-    public void SendHttpNetReportsRetZeroBadSignAndNoServerAsZero()
+    public void SendHttpNetReportsRetZeroBadSignNonJsonAndNoServerAsZero()
     {
         UpgradeServer server = StartUpgradeServer();
         Assert.Equal(new KeyValuePair<int, string>(0, "no game server"), SendHttpNet(server.Url, "{\"action\":\"gateway\"}"));
@@ -266,6 +275,11 @@ public class LogTests : IDisposable
         forged.Start();
         cleanup.Add(forged.Stop);
         Assert.Equal(new KeyValuePair<int, string>(0, "crc error."), SendHttpNet("http://127.0.0.1:" + forged.Port + "/", "{\"action\":\"rank\"}"));
+
+        HttpServer html = new HttpServer(0, req => HttpResponse.Text("<html>busy</html>"));
+        html.Start();
+        cleanup.Add(html.Stop);
+        Assert.Equal(new KeyValuePair<int, string>(0, null), SendHttpNet("http://127.0.0.1:" + html.Port + "/", "{\"action\":\"rank\"}"));
 
         Assert.Equal(0, SendHttpNet("http://127.0.0.1:" + FreePort() + "/", "{\"action\":\"rank\"}").Key);
     }
