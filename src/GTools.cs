@@ -407,7 +407,7 @@ public class GTools {
 
 	public static bool isInCameraView(Camera camera, Vector3 position) {
 		var screenPoint = camera.WorldToViewportPoint(position);
-		if (screenPoint.x > 0f && screenPoint.x < 1f
+		if (screenPoint.z > 0f && screenPoint.x > 0f && screenPoint.x < 1f
 			&& screenPoint.y > 0f && screenPoint.y < 1f) {
 			return true;
 		}

@@ -82,7 +82,10 @@ public class LuaBehaviour : MonoBehaviour
                 _isClassChange = true;
                 if (_v.isNotNull(luaEnv))
                 {
+                    // OnDestroy drops the injections; the new class still needs them.
+                    Injection[] _injections = injections;
                     OnDestroy();
+                    injections = _injections;
                 }
             }
 

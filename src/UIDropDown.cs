@@ -80,7 +80,10 @@ public class UIDropDown : Dropdown
                 item.gameObject.transform.GetComponents(typeof(IPointerClickHandler), handlers);
                 if (handlers.Count > 0)
                 {
+                    // Only the topmost clickable object beneath takes the click.
                     ExecuteEvents.Execute(item.gameObject, eventData, ExecuteEvents.pointerClickHandler);
+                    ListPool<UnityEngine.Component>.Release(handlers);
+                    break;
                 }
 
                 ListPool<UnityEngine.Component>.Release(handlers);

@@ -40,42 +40,42 @@ public class UIGroupDark : MonoBehaviour
         for (int i = 0; i < imageList.Length; i++)
         {
             var color = imageList[i].color;
-            Color colorDark = new Color(color.r / 2, color.g / 2, color.b / 2);
+            Color colorDark = new Color(color.r / 2, color.g / 2, color.b / 2, color.a);
             imageColorMap.Add(imageList[i], new Color[2] { color, colorDark });
         }
         var textList = gameObject.GetComponentsInChildren<Text>();
         for (int i = 0; i < textList.Length; i++)
         {
             var color = textList[i].color;
-            Color colorDark = new Color(color.r / 2, color.g / 2, color.b / 2);
+            Color colorDark = new Color(color.r / 2, color.g / 2, color.b / 2, color.a);
             textColorMap.Add(textList[i], new Color[2] { color, colorDark });
         }
         var outlineList = gameObject.GetComponentsInChildren<Outline>();
         for (int i = 0; i < outlineList.Length; i++)
         {
             var color = outlineList[i].effectColor;
-            Color colorDark = new Color(color.r / 2, color.g / 2, color.b / 2);
+            Color colorDark = new Color(color.r / 2, color.g / 2, color.b / 2, color.a);
             outlineColorMap.Add(outlineList[i], new Color[2] { color, colorDark });
         }
         var shadowList = gameObject.GetComponentsInChildren<Shadow>();
         for (int i = 0; i < shadowList.Length; i++)
         {
             var color = shadowList[i].effectColor;
-            Color colorDark = new Color(color.r / 2, color.g / 2, color.b / 2);
+            Color colorDark = new Color(color.r / 2, color.g / 2, color.b / 2, color.a);
             shadowColorMap.Add(shadowList[i], new Color[2] { color, colorDark });
         }
         var particleList = gameObject.GetComponentsInChildren<ParticleSystem>();
         for (int i = 0; i < particleList.Length; i++)
         {
             var color = particleList[i].main.startColor;
-            ParticleSystem.MinMaxGradient colorDark = new ParticleSystem.MinMaxGradient(new Color(color.color.r / 2, color.color.g / 2, color.color.b / 2));
+            ParticleSystem.MinMaxGradient colorDark = new ParticleSystem.MinMaxGradient(new Color(color.color.r / 2, color.color.g / 2, color.color.b / 2, color.color.a));
             particleColorMap.Add(particleList[i], new ParticleSystem.MinMaxGradient[2] { color, colorDark });
         }
         var spineList = gameObject.GetComponentsInChildren<Spine.Unity.SkeletonGraphic>();
         for (int i = 0; i < spineList.Length; i++)
         {
             var color = spineList[i].color;
-            Color colorDark = new Color(color.r / 2, color.g / 2, color.b / 2);
+            Color colorDark = new Color(color.r / 2, color.g / 2, color.b / 2, color.a);
             spineColorMap.Add(spineList[i], new Color[2] { color, colorDark });
         }
         isInited = true;

@@ -18,6 +18,7 @@ public class UIGroupGrey : MonoBehaviour
     Dictionary<Component, Color[]> outlineColorMap = new Dictionary<Component, Color[]>();
     Dictionary<Component, Color[]> shadowColorMap = new Dictionary<Component, Color[]>();
     bool isInited = false;
+    Material greyMaterial;
 
     private void Start()
     {
@@ -37,7 +38,7 @@ public class UIGroupGrey : MonoBehaviour
         {
             var color = textList[i].color;
             var grey = color.r * 0.299f + color.g * 0.587f + color.b * 0.114f;
-            Color colorDark = new Color(grey, grey, grey);
+            Color colorDark = new Color(grey, grey, grey, color.a);
             textColorMap.Add(textList[i], new Color[2] { color, colorDark });
         }
         var outlineList = gameObject.GetComponentsInChildren<Outline>();
@@ -45,7 +46,7 @@ public class UIGroupGrey : MonoBehaviour
         {
             var color = outlineList[i].effectColor;
             var grey = color.r * 0.299f + color.g * 0.587f + color.b * 0.114f;
-            Color colorDark = new Color(grey, grey, grey);
+            Color colorDark = new Color(grey, grey, grey, color.a);
             outlineColorMap.Add(outlineList[i], new Color[2] { color, colorDark });
         }
         var shadowList = gameObject.GetComponentsInChildren<Shadow>();
@@ -53,7 +54,7 @@ public class UIGroupGrey : MonoBehaviour
         {
             var color = shadowList[i].effectColor;
             var grey = color.r * 0.299f + color.g * 0.587f + color.b * 0.114f;
-            Color colorDark = new Color(grey, grey, grey);
+            Color colorDark = new Color(grey, grey, grey, color.a);
             shadowColorMap.Add(shadowList[i], new Color[2] { color, colorDark });
         }
         isInited = true;
@@ -64,24 +65,29 @@ public class UIGroupGrey : MonoBehaviour
         if (!isInited)
             InitGroupGrey();
         var imageList = gameObject.GetComponentsInChildren<Image>();
+        if (greyMaterial == null)
+            greyMaterial = new Material(Shader.Find("Frame/UI/Grey"));
         for (int i = 0; i < imageList.Length; i++)
         {
-            imageList[i].material = new Material(Shader.Find("Frame/UI/Grey"));
+            imageList[i].material = greyMaterial;
         }
         var textList = gameObject.GetComponentsInChildren<Text>();
         for (int i = 0; i < textList.Length; i++)
         {
-            textList[i].color = textColorMap[textList[i]][1];
+            if (textColorMap.ContainsKey(textList[i]))
+                textList[i].color = textColorMap[textList[i]][1];
         }
         var outlineList = gameObject.GetComponentsInChildren<Outline>();
         for (int i = 0; i < outlineList.Length; i++)
         {
-            outlineList[i].effectColor = outlineColorMap[outlineList[i]][1];
+            if (outlineColorMap.ContainsKey(outlineList[i]))
+                outlineList[i].effectColor = outlineColorMap[outlineList[i]][1];
         }
         var shadowList = gameObject.GetComponentsInChildren<Shadow>();
         for (int i = 0; i < shadowList.Length; i++)
         {
-            shadowList[i].effectColor = shadowColorMap[shadowList[i]][1];
+            if (shadowColorMap.ContainsKey(shadowList[i]))
+                shadowList[i].effectColor = shadowColorMap[shadowList[i]][1];
         }
     }
 
@@ -95,17 +101,20 @@ public class UIGroupGrey : MonoBehaviour
         var textList = gameObject.GetComponentsInChildren<Text>();
         for (int i = 0; i < textList.Length; i++)
         {
-            textList[i].color = textColorMap[textList[i]][0];
+            if (textColorMap.ContainsKey(textList[i]))
+                textList[i].color = textColorMap[textList[i]][0];
         }
         var outlineList = gameObject.GetComponentsInChildren<Outline>();
         for (int i = 0; i < outlineList.Length; i++)
         {
-            outlineList[i].effectColor = outlineColorMap[outlineList[i]][0];
+            if (outlineColorMap.ContainsKey(outlineList[i]))
+                outlineList[i].effectColor = outlineColorMap[outlineList[i]][0];
         }
         var shadowList = gameObject.GetComponentsInChildren<Shadow>();
         for (int i = 0; i < shadowList.Length; i++)
         {
-            shadowList[i].effectColor = shadowColorMap[shadowList[i]][0];
+            if (shadowColorMap.ContainsKey(shadowList[i]))
+                shadowList[i].effectColor = shadowColorMap[shadowList[i]][0];
         }
     }
 }

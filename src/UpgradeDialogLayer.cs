@@ -50,7 +50,8 @@ public class UpgradeDialogLayer : MonoBehaviour
 
         if (btnClickAction != null)
         {
-            btnClickAction();
+            // The dialog closes before the callback runs, so a dialog that the callback shows stays.
+            Action action = btnClickAction;
             btnClickAction = null;
 
             if (isClose)
@@ -66,6 +67,7 @@ public class UpgradeDialogLayer : MonoBehaviour
                 BtnNoticeSure.interactable = false;
             }
 
+            action();
             _l.l("on btn click.");
         }
     }

@@ -187,9 +187,9 @@ public class UpgradeLayer : MonoBehaviour
     public void SetProgress(double progress)
     {
         int tmpProgreess = (int)(progress * 100);
-        if (currentVal < tmpProgreess)
+        if (currentVal < tmpProgreess / 100f)
         {
-            currentVal = tmpProgreess;
+            currentVal = tmpProgreess / 100f;
         }
     }
 

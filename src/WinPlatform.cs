@@ -26,7 +26,7 @@ public class WinPlatform : IPlatform
     public string getDeviceId()
     {
         // A non-empty DeviceId from run-mode data takes precedence over the hardware identifier.
-        if (_v.isNotEmpty(GameMgr.RunModeData.DeviceId)) {
+        if (GameMgr.RunModeData != null && _v.isNotEmpty(GameMgr.RunModeData.DeviceId)) {
             return GameMgr.RunModeData.DeviceId;
         }
 

@@ -12,6 +12,8 @@ public class _c
 
     public static long ToLong(object str)
     {
+        if (str == null)
+            return 0;
         return ToLong(str.ToString());
     }
 

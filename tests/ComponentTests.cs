@@ -94,6 +94,7 @@ public class ComponentTests : IDisposable
     {
         var canvas = Canvas();
         int clicks = 0;
+        Ui<Image>("Bottom", canvas, 0, -300).gameObject.AddComponent<Button>().onClick.AddListener(() => clicks++);   // under Below: no click
         Ui<Image>("Below", canvas, 0, -300).gameObject.AddComponent<Button>().onClick.AddListener(() => clicks++);
         Ui<Image>("Label", canvas, 0, -300);   // not clickable: the click goes on past it
         var dd = Ui<Image>("Drop", canvas, 0, 300).gameObject.AddComponent<UIDropDown>();
@@ -121,7 +122,8 @@ public class ComponentTests : IDisposable
         var img = Ui<Image>("Img", canvas, 0, 0);
         img.color = new Color(1f, 0.5f, 0f);
         var txt = Ui<Text>("Txt", img.transform, 0, 0);
-        txt.color = Color.red;
+        var red = new Color(1f, 0f, 0f, 0.5f);   // semi-transparent: the alpha stays
+        txt.color = red;
         var outline = txt.gameObject.AddComponent<Outline>();
         outline.effectColor = Color.green;
         var shadow = txt.gameObject.AddComponent<Shadow>();
@@ -136,28 +138,32 @@ public class ComponentTests : IDisposable
         var dark = img.gameObject.AddComponent<UIGroupDark>();
         dark.SetGroupDark();
         Assert.Equal(new Color(0.5f, 0.25f, 0f), img.color);
-        Assert.Equal(new Color(0.5f, 0f, 0f), txt.color);
+        Assert.Equal(new Color(0.5f, 0f, 0f, 0.5f), txt.color);
         Assert.Equal(new Color(0f, 0.5f, 0f), outline.effectColor);
         Assert.Equal(new Color(0f, 0f, 0.5f), shadow.effectColor);
         Assert.Equal(new Color(0f, 0f, 0.5f), ps.main.startColor.color);
         Assert.Equal(new Color(0.5f, 0.5f, 0.5f), spine.color);
         dark.SetGroupNormal();
         Assert.Equal(new Color(1f, 0.5f, 0f), img.color);
-        Assert.Equal(Color.red, txt.color);
+        Assert.Equal(red, txt.color);
         Assert.Equal(Color.green, outline.effectColor);
         Assert.Equal(Color.blue, shadow.effectColor);
         Assert.Equal(Color.blue, ps.main.startColor.color);
         Assert.Equal(Color.white, spine.color);
 
         var grey = img.gameObject.AddComponent<UIGroupGrey>();
+        Ui<Text>("Late", img.transform, 0, 0);   // added after the group took its colours
         grey.SetGroupGrey();
+        var material = img.material;
+        grey.SetGroupGrey();
+        Assert.Same(material, img.material);
         Assert.Equal("Frame/UI/Grey", img.material.shader.name);
-        Assert.Equal(new Color(0.299f, 0.299f, 0.299f), txt.color);
+        Assert.Equal(new Color(0.299f, 0.299f, 0.299f, 0.5f), txt.color);
         Assert.Equal(new Color(0.587f, 0.587f, 0.587f), outline.effectColor);
         Assert.Equal(new Color(0.114f, 0.114f, 0.114f), shadow.effectColor);
         grey.SetGroupNormal();
         Assert.Same(Graphic.defaultGraphicMaterial, img.material);
-        Assert.Equal(Color.red, txt.color);
+        Assert.Equal(red, txt.color);
         Assert.Equal(Color.green, outline.effectColor);
         Assert.Equal(Color.blue, shadow.effectColor);
     }
@@ -486,6 +492,11 @@ public class ComponentTests : IDisposable
         Steps(150);
         enter("0110");
         Assert.True(reporter.show);
+
+        layer.ResetProgress();
+        layer.SetProgress(0.5);   // a fraction: the bar stops at half
+        Steps(80);
+        Assert.InRange(layer.proBar.fillAmount, 0.49f, 0.52f);
     }
 
     [Fact]

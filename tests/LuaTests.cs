@@ -165,6 +165,7 @@ public class LuaTests : IDisposable
             function Probe:lateUpdate() end
             function Probe:ondestroy() probe.destroyed = self.classname end
             function Probe:onAnimEvent(name) end");
+        File.WriteAllText(dir + "luatest/Aimer.lua", "Aimer = {} function Aimer:start() probe.aim = self.Aim.name end function Aimer:ondestroy() end");
         GameMgr.Instance.SearchPaths.Add(dir);
         try
         {
@@ -179,6 +180,14 @@ public class LuaTests : IDisposable
             UnityEngine.Object.Destroy(GameObject.Find("holder"));
             EngineLoop.Step();
             Assert.Equal("Probe", probe.Get<string>("destroyed"));
+
+            // Binding another class to the same behaviour hands it the inspector injections too.
+            var other = new GameObject("other").AddComponent<LuaBehaviour>();
+            other.injections = new[] { new Injection { value = new GameObject("Aim") } };
+            env.DoString("local go = CS.UnityEngine.GameObject.Find('other') CS.LuaCall.BindLua(go, 'luatest.Probe', { v = '' }) CS.LuaCall.BindLua(go, 'luatest.Aimer', {})");
+            Assert.Equal("Aim", probe.Get<string>("aim"));
+            UnityEngine.Object.Destroy(other.gameObject);
+            EngineLoop.Step();
         }
         finally { GameMgr.Instance.SearchPaths.Remove(dir); }
     }

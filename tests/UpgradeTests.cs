@@ -120,6 +120,11 @@ public class UpgradeTests : IDisposable
         UpgradeDialogLayer dialog = Begin(2, "Down for maintenance");
         Net(() => dialog.nodeNotice.activeInHierarchy);
         Assert.Equal("Down for maintenance", dialog.TxtNotice.text);
+        // A button whose callback shows the next dialog leaves that dialog up, with its callback.
+        Action exit = dialog.btnClickAction;
+        dialog.ShowPop("Retry?", () => dialog.ShowNotice("Down for maintenance", exit));
+        Click(dialog.BtnPopSure);
+        Assert.True(dialog.nodeNotice.activeInHierarchy);
 
         Click(dialog.BtnNoticeSure);
         Assert.True(EngineLoop.QuitRequested);

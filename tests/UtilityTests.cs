@@ -296,6 +296,8 @@ public class UtilityTests : IDisposable
             assert(m.vertices[0] == CS.UnityEngine.Vector3(2, 0, 1) and m.vertices[3] == CS.UnityEngine.Vector3(-2, 0, -1) and m.triangles.Length == 6, 'rectangle')");
         EngineLoop.Step();
         Assert.Equal(new object[] { 2L, "A", "R", true }, Do("return root.transform.childCount, root.transform:GetChild(0).name, root.transform:GetChild(1).name, CS.GTools.isGameObjectValid(root)"));
+        var eye = new GameObject("eye").AddComponent<Camera>();   // in front of it in view, behind it not
+        Assert.Equal(new[] { true, false }, new[] { 5f, -5f }.Select(z => GTools.isInCameraView(eye, new Vector3(eye.pixelWidth / 2f, eye.pixelHeight / 2f, z))));
     }
 
     [Fact]
@@ -333,8 +335,8 @@ public class UtilityTests : IDisposable
         Assert.Equal(0xCBF43926L, CrcUtil.Crc32File(d + "crc.txt"));
         Assert.Equal(0L, CrcUtil.Crc32File(d + "none"));
 
-        Assert.Equal(new object[] { 123L, 0L, 7, 0, 42, "中文", 0, "" },
-            new object[] { _c.ToLong((object)123), _c.ToLong("12x"), _c.ToInt((object)7), _c.ToInt((object)null), _c.ToInt("42"), _c.ToStr(_c.ToByte("中文")), _c.ToByte(null).Length, _c.ToStr((object)null) });
+        Assert.Equal(new object[] { 123L, 0L, 7, 0, 0L, 42, "中文", 0, "" },
+            new object[] { _c.ToLong((object)123), _c.ToLong("12x"), _c.ToInt((object)7), _c.ToInt((object)null), _c.ToLong((object)null), _c.ToInt("42"), _c.ToStr(_c.ToByte("中文")), _c.ToByte(null).Length, _c.ToStr((object)null) });
         Assert.Equal(new[] { "512B", "1.50K", "3.00M" }, new[] { _c.ToNetSize(512), _c.ToNetSize(1536), _c.ToNetSize(3 * 1048576) });
         Assert.True(_v.isEmpty(null) && _v.isEmpty("") && _v.isEmpty(new ArrayList()));
         Assert.True(_v.isNotEmpty(" ") && _v.isNotEmpty(new ArrayList { 1 }) && _v.isNotEmpty(new int[0]));
@@ -381,6 +383,11 @@ public class UtilityTests : IDisposable
         TestEnv.RunUntil(() => (long)G("#calls") >= 2, 10);
         Assert.StartsWith("platformErrorMsg|wxAppPay", (string)G("calls[1]"));
         Assert.StartsWith("platformErrorMsg|rewardVideoPlay", (string)G("calls[2]"));
+
+        var mode = GameMgr.RunModeData;
+        GameMgr.RunModeData = null;   // not read yet: the desktop falls back to the hardware id
+        try { Assert.Equal(SystemInfo.deviceUniqueIdentifier, new WinPlatform().getDeviceId()); }
+        finally { GameMgr.RunModeData = mode; }
     }
 
     [Fact]
