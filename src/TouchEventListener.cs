@@ -102,7 +102,7 @@ public class TouchEventListener : MonoBehaviour,
                 bool findNext = false;
                 foreach (RaycastResult result in raycastResults)
                 {
-                    if (result.gameObject.name.Equals(gameObject.name))
+                    if (result.gameObject == gameObject)
                     {
                         findNext = true;
                     }

@@ -75,6 +75,8 @@ public class UpgradeDialogLayer : MonoBehaviour
     public void ShowNotice(string msg, Action btnClick)
     {
         isClose = true;
+        isEnable = true;
+        BtnNoticeSure.enabled = BtnNoticeSure.interactable = true;
 
         gameObject.SetActive(true);
         nodeNotice.SetActive(true);
@@ -88,6 +90,8 @@ public class UpgradeDialogLayer : MonoBehaviour
     public void ShowDownload(string msg, Action btnClick)
     {
         isClose = false;
+        isEnable = true;
+        BtnNoticeSure.enabled = BtnNoticeSure.interactable = true;
 
         gameObject.SetActive(true);
         nodeNotice.SetActive(true);

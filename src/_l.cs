@@ -105,7 +105,7 @@ public class _l{
 		if (key.Equals("")) {
 			key = "sys";
 		}
-		long now = System.DateTime.Now.TimeOfDay.Ticks / 10000;
+		long now = System.DateTime.Now.Ticks / 10000;
 		long lastCalcTime = 0;
 		if (!currnetTime.ContainsKey(key)) {
 			currnetTime.Add(key, 0);
@@ -121,13 +121,13 @@ public class _l{
 
     //纯数字计算耗时,不同的action名不会重复累加
     public static void putAction(string actionName) {
-        long now = System.DateTime.Now.TimeOfDay.Ticks / 10000;
+        long now = System.DateTime.Now.Ticks / 10000;
         currnetActionTime[actionName] = now;
     }
 
     public static long getAction(string actionName) {
         if (currnetActionTime.ContainsKey(actionName)) {
-            long now = System.DateTime.Now.TimeOfDay.Ticks / 10000;
+            long now = System.DateTime.Now.Ticks / 10000;
             return now - currnetActionTime[actionName];
         }
         return 0;
