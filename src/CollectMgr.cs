@@ -251,6 +251,7 @@ public class CollectMgr : IDisposable
             // Non-200 replies and any exception both end in "".
             if (((response.StatusCode) != HttpStatusCode.OK))
             {
+                response.Close();
                 return "";
             }
             else

@@ -114,6 +114,7 @@ class HttpCommunication : ICommunication
 
             if (((response.StatusCode) != HttpStatusCode.OK))
             {
+                response.Close();
                 ErrorHandle(model, action, callback);
                 return false;
             }
@@ -163,6 +164,11 @@ class HttpCommunication : ICommunication
                         
                     }
                 }
+                else
+                {
+                    ErrorHandle(model, action, callback);
+                    return false;
+                }
                 
 
             }
@@ -171,6 +177,7 @@ class HttpCommunication : ICommunication
         {
             _l.e(ex);
             ErrorHandle(model, action, callback);
+            return false;
         }
         return true;
     }

@@ -13,7 +13,7 @@ public class WebHttpSender
     public const string KYE = "SIGN_KEY_PLACEHOLDER";
     public const string DEFAULT_MD5 = "000000000000000";
 
-    private static readonly HttpClient _httpClient = new HttpClient { Timeout = TimeSpan.FromSeconds(3000) };
+    private static readonly HttpClient _httpClient = new HttpClient { Timeout = TimeSpan.FromMilliseconds(3000) };
 
     public static void SendNet(WebHttpRequestData requestData, Action<WebHttpResponseData> responseCallback)
     {
@@ -80,7 +80,7 @@ public class WebHttpSender
                 return;
             }
         }
-        catch (HttpRequestException e)
+        catch (Exception e) when (e is HttpRequestException || e is System.Threading.Tasks.TaskCanceledException)
         {
             _l.e(e);
         }
