@@ -75,6 +75,15 @@ public class ABLoader
         this.state = ABLoaderState.Ready;
     }
 
+    /// <summary>
+    /// 同一 AB 再次请求时追加回调
+    /// </summary>
+    public void AddCallback(Action<bool> callback, Action<float> progress)
+    {
+        this.complete += callback;
+        this.progress += progress;
+    }
+
     public ABLoader(string name, string resPath)
     {
         this.name = name;

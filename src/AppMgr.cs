@@ -32,7 +32,7 @@ public class AppMgr
     /// <summary>
     /// Clears all PlayerPrefs and the writable directory. Returns true only when every step in the
     /// try block finishes. If anything throws, prefs are cleared again, the whole directory is
-    /// removed recursively, and the method returns false.
+    /// removed recursively where it can be, and the method returns false.
     /// </summary>
     public static bool DelAllFile()
     {
@@ -51,7 +51,7 @@ public class AppMgr
         catch(Exception e)
         {
             PlayerPrefs.DeleteAll();
-            System.IO.Directory.Delete(FileUtils.Instance.WritablePath, true);
+            try { System.IO.Directory.Delete(FileUtils.Instance.WritablePath, true); } catch (Exception) { }
             isnormal = false;
         }
 

@@ -28,7 +28,7 @@ public class CrcUtil
             _l.l("Crc32File lua file not exists:" + filename);
             return 0;
         }
-        using (FileStream fs = File.Open(filename, FileMode.Open))
+        using (FileStream fs = File.Open(filename, FileMode.Open, FileAccess.Read, FileShare.Read))
         {
             byte[] data = new byte[fs.Length];
             fs.Read(data, 0, data.Length);

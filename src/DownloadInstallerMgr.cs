@@ -34,7 +34,7 @@ public class DownloadInstallerMgr : MonoBehaviour
 	{
 		if (s_instance != null)
 		{
-			Destroy(s_instance);
+			Destroy(s_instance.gameObject);
 		}
 
 		s_instance = null;

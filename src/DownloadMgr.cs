@@ -38,7 +38,7 @@ public class DownloadMgr : MonoBehaviour
 	{
 		if (s_instance != null)
 		{
-			Destroy(s_instance);
+			Destroy(s_instance.gameObject);
 		}
 
 		s_instance = null;

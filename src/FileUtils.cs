@@ -112,7 +112,7 @@ public class FileUtils
         if (luaFileCache.ContainsKey(cachefileName))
         {
             var content = luaFileCache[cachefileName];
-            int currentLength = content.Length;
+            int currentLength = content == null ? 0 : content.Length;
             cacheLuaFileSize -= currentLength;
             luaFileCache.Remove(cachefileName);
         }
@@ -249,7 +249,13 @@ public class FileUtils
     {
         using (UnityWebRequest request = UnityWebRequest.Get(path))
         {
-            yield return request.SendWebRequest();
+            var ao = request.SendWebRequest();
+            // Progress is reported as a whole percent, 0 to 100, each frame until the request is done.
+            while (!ao.isDone)
+            {
+                process?.Invoke((int)(request.downloadProgress * 100));
+                yield return null;
+            }
 
             if (request.isNetworkError || request.isHttpError)
             {
@@ -327,8 +333,8 @@ public class FileUtils
             _l.l("GetBytesFromFile file not exists:" + filename);
             return null;
         }
-        // File.Open with only a mode asks for read-write access and no sharing.
-        FileStream file = File.Open(filename, FileMode.Open);
+        // Opened for reading only, sharing reads, so read-only files and files open elsewhere load.
+        FileStream file = File.Open(filename, FileMode.Open, FileAccess.Read, FileShare.Read);
         byte[] buffer = new byte[file.Length];
         file.Read(buffer, 0, buffer.Length);
         file.Close();

@@ -263,7 +263,7 @@ public class GTools {
 	public static bool isFileNotEmpty(string filePath) {
 		FileInfo fi = new FileInfo(filePath);
 
-		if (fi.Length == 0) {
+		if (!fi.Exists || fi.Length == 0) {
 			return false;
 		}
 		return true;

@@ -67,7 +67,7 @@ public class Md5Util
     {
         try
         {
-            FileStream file =new FileStream(fileName,FileMode.Open);
+            FileStream file =new FileStream(fileName,FileMode.Open,FileAccess.Read,FileShare.Read);
             MD5 mD5 =new MD5CryptoServiceProvider();
             byte[] b= mD5.ComputeHash(file);
             file.Close();

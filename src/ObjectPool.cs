@@ -85,14 +85,16 @@ public class ObjectPool
                 obj = _pool[prefabName].Pop();
             } else
             {
-                obj = GameObject.Instantiate(ResourceMgr.Instance.LoadPrefab(prefabName));
+                var prefab = ResourceMgr.Instance.LoadPrefab(prefabName);
+                obj = prefab == null ? null : GameObject.Instantiate(prefab);
             }
         }
 
-        // Covers both a missing key and an empty stack.
+        // Covers both a missing key and an empty stack. A prefab that fails to load gives null.
         if (obj == null)
         {
-            obj = GameObject.Instantiate(ResourceMgr.Instance.LoadPrefab(prefabName));
+            var prefab = ResourceMgr.Instance.LoadPrefab(prefabName);
+            obj = prefab == null ? null : GameObject.Instantiate(prefab);
         }
 
         return obj;
@@ -253,6 +255,7 @@ public class ObjectPool
         if (string.IsNullOrEmpty(luaFile))
         {
             _l.e("预创建{0}界面需要传入lua脚本参数", prefabName);
+            GameObject.Destroy(instanceGameObject);
             return null;
         }
         var behaviour = instanceGameObject.GetComponent<LuaBehaviour>();

@@ -140,7 +140,7 @@ public class PackageRelease
         catch (Exception)
         {
             PlayerPrefs.DeleteAll();
-            Directory.Delete(FileUtils.Instance.WritablePath, true);
+            try { Directory.Delete(FileUtils.Instance.WritablePath, true); } catch (Exception) { }
             return false;
         }
     }

@@ -395,6 +395,7 @@ public class ResourceDownloadMgr
         readyVerifyAssetsBundleNames = assetsBundleNames;
         m_downloadErrorAction = downloadErrorAction;
         m_downloadProgress = downloadProgress;
+        m_startDownload = startDownload;
 
         downIndex = 0;
         downTotalSize = 0;
@@ -460,9 +461,10 @@ public class ResourceDownloadMgr
     public void ReverifyAssetsBundle()
     {
         Reset();
-        VerifyAndDownloadAssetsBundle(readyVerifyAssetsBundleNames, downloadComplete, failComplete);
+        VerifyAndDownloadAssetsBundle(readyVerifyAssetsBundleNames, downloadComplete, failComplete, m_startDownload, m_downloadErrorAction, m_downloadProgress);
     }
 
+    private System.Action m_startDownload = null;
     private System.Action<int,int, float, string> m_downloadProgress = null;
     private System.Action<string> m_downloadErrorAction = null;
 
@@ -479,7 +481,7 @@ public class ResourceDownloadMgr
                 failComplete?.Invoke("[" + cfgData.Name + "]");
             }
 
-            if (m_downloadProgress == null)
+            if (m_downloadErrorAction == null)
             {
                 ResourceDownloadUi.DownloadError(string.Format("资源[{0}]下载异常，请检查网络环境或点击确定重试", cfgData.Name));
             }

@@ -266,6 +266,14 @@ public class ResourceMgr
             return;
         }
 
+        // A bundle already queued or loading takes the new callbacks on its loader.
+        ABLoader pending = null;
+        if (readyList.TryGetValue(assetBundleName, out pending) || loadingList.TryGetValue(assetBundleName, out pending))
+        {
+            pending.AddCallback(complete, progress);
+            return;
+        }
+
         string realFilePath = ResourceDownloadMgr.Instance.GetRealFilePath(assetBundleName);
         ABLoader loader = new ABLoader(assetBundleName, realFilePath, complete, progress);
         readyList.Add(assetBundleName, loader);
@@ -419,7 +427,7 @@ public class ResourceMgr
         }
 
         ABAssetLoader assLoader = new ABAssetLoader(prefabPath, loader.Bundle,
-            (go) => complete( go as GameObject));
+            (go) => complete?.Invoke( go as GameObject));
         assLoader.LoadAssetAsync<GameObject>();
         assetLoaderList.AddLast(assLoader);
     }
@@ -481,7 +489,7 @@ public class ResourceMgr
             return;
         }
 
-        ABAssetLoader assLoader = new ABAssetLoader(path, loader.Bundle, (go) => complete( go as Sprite));
+        ABAssetLoader assLoader = new ABAssetLoader(path, loader.Bundle, (go) => complete?.Invoke( go as Sprite));
         assLoader.LoadAssetAsync<Sprite>();
         assetLoaderList.AddLast(assLoader);
     }
@@ -543,7 +551,7 @@ public class ResourceMgr
         }
 
         ABAssetLoader assLoader = new ABAssetLoader(path, loader.Bundle,
-            (go) => complete(go as Texture2D));
+            (go) => complete?.Invoke(go as Texture2D));
         assLoader.LoadAssetAsync<Texture2D>();
         assetLoaderList.AddLast(assLoader);
     }
@@ -597,7 +605,7 @@ public class ResourceMgr
         }
 
         ABAssetLoader assLoader = new ABAssetLoader(path, loader.Bundle,
-            (go) => complete(go as AudioClip));
+            (go) => complete?.Invoke(go as AudioClip));
         assLoader.LoadAssetAsync<AudioClip>();
         assetLoaderList.AddLast(assLoader);
     }
@@ -626,7 +634,7 @@ public class ResourceMgr
         if (loadedList.ContainsKey(abPath))
         {
             ABLoader loader = loadedList[abPath];
-            ABAssetLoader assLoader = new ABAssetLoader(fbxPath, loader.Bundle,(go)=>complete(go as AnimationClip));
+            ABAssetLoader assLoader = new ABAssetLoader(fbxPath, loader.Bundle,(go)=>complete?.Invoke(go as AnimationClip));
             assLoader.LoadSubAssetAsync<AnimationClip>(clipName);
             assetLoaderList.AddLast(assLoader);
             return;

@@ -54,8 +54,8 @@ public class SchedulerMgr : MonoBehaviour
     {
         if (s_instance != null)
         {
-            // Destroying the component ends all coroutines it started.
-            GameObject.Destroy(s_instance);
+            // Destroying its host object ends all coroutines it started.
+            GameObject.Destroy(s_instance.gameObject);
         }
         s_instance = null;
     }

@@ -144,7 +144,9 @@ public class DeviceTests : IDisposable
         Assert.Equal("click", rm.LoadAudioClip(Click).name);
         Assert.Equal("plane", rm.LoadSubAnimtionClip("main/res/view/public_res.ab", Plane, "plane").name);
 
-        // Requests made in one frame all complete in the next one, each callback once.
+        // Requests made in one frame all complete in the next one, each callback once; those without one too.
+        rm.LoadPrefabAsync(ItemView); rm.LoadSpriteAsync(Icon); rm.LoadTexture2DAsync(Icon); rm.LoadAudioClipAsync(Click);
+        rm.LoadSubAnimtionClipAsync("main/res/view/public_res.ab", Plane, "plane");
         List<string> got = new List<string>();
         rm.LoadPrefabAsync(ItemView, o => got.Add("prefab " + o.name));
         rm.LoadSpriteAsync(Icon, o => got.Add("sprite " + o.texture.width));
@@ -154,11 +156,14 @@ public class DeviceTests : IDisposable
         RunUntil(() => got.Count > 0);
         EngineLoop.Step();
         Assert.Equal(new[] { "prefab itemview", "sprite 2", "texture 2", "audio click", "clip plane" }, got);
+        Assert.False(Logged("LoadResError"));
 
-        bool? loaded = null;
-        rm.LoadBundleAsync("games/missing.ab", ok => loaded = ok);
-        RunUntil(() => loaded != null);
-        Assert.False(loaded.Value);
+        // Asked for again while queued: one load, both callbacks.
+        List<bool> loaded = new List<bool>();
+        rm.LoadBundleAsync("games/missing.ab", loaded.Add);
+        rm.LoadBundleAsync("games/missing.ab", loaded.Add);
+        RunUntil(() => loaded.Count == 2);
+        Assert.Equal(new[] { false, false }, loaded);
         Assert.True(Logged("main.lua CSCallLuaFun LoadResError"));
 
         rm.UnloadBundle("main/res/view/public_pfb.ab");
@@ -220,6 +225,19 @@ public class DeviceTests : IDisposable
         Assert.Contains("games/extra.ab", ui().txtErrorMsg.text);
         Assert.Contains("bundles/" + UpgradeServer.ResName("games/extra.ab"), server.Downloads); // asked for, not found
         Assert.Equal(0L, Lua<long>("done"));
+
+        // A caller's own callbacks: progress without an error callback, then both, kept on a retry.
+        var calls = new List<string>();
+        Action<string> fail = m => calls.Add("fail");
+        ResourceDownloadMgr dm = ResourceDownloadMgr.Instance;
+        dm.VerifyAndDownloadAssetsBundle(new[] { "games/extra.ab" }, r => calls.Add("done"), fail, () => calls.Add("start"), null, (i, n, p, s) => { });
+        RunUntil(() => calls.Contains("fail"));
+        dm.VerifyAndDownloadAssetsBundle(new[] { "games/extra.ab" }, r => calls.Add("done"), fail, () => calls.Add("start"), m => calls.Add("error"), (i, n, p, s) => { });
+        Assert.Equal("start fail start", string.Join(" ", calls)); // the failure ended the first download
+        RunUntil(() => calls.Count(c => c == "fail") == 2);
+        dm.ReverifyAssetsBundle();
+        RunUntil(() => calls.Count(c => c == "fail") == 3);
+        Assert.Equal("start fail start fail error start fail error", string.Join(" ", calls));
     }
 
     [Fact]

@@ -154,13 +154,14 @@ public class RuntimeTests : IDisposable
     }
 
     [Fact]
-    public void ObjectPool_PreCreateBelowThePooledCountAddsNone_MissingPrefabStopsQuietly_EmptyPoolInstantiates()
+    public void ObjectPool_PreCreateBelowThePooledCountAddsNone_MissingPrefabStopsQuietlyOrGivesNil_EmptyPoolInstantiates()
     {
         LoadBundle();
         Do(@"local V = 'Assets/Prefabs/UI/Panel.prefab'
              CS.LuaCall.PreCreate(V, '', nil, 2, false)
              CS.LuaCall.PreCreate(V, '', nil, 1, false)
              CS.LuaCall.PreCreate('Assets/Prefabs/Missing.prefab', '', nil, 2, false)
+             assert(CS.LuaCall.OutPool('Assets/Prefabs/Missing.prefab', 'test.Enemy', nil) == nil, 'missing prefab')
              out = {CS.LuaCall.OutPool(V), CS.LuaCall.OutPool(V), CS.LuaCall.OutPool(V)}");
         var o = List("out").Cast<GameObject>().ToArray();
         Assert.Equal("Panel", o[0].transform.parent.name);

@@ -198,6 +198,8 @@ public class UtilityTests : IDisposable
         Until(() => bytes != null && text != null);
         Assert.Equal(new byte[] { 1, 2, 3 }, bytes);
         Assert.Equal("公告 notice", text);
+        using (File.OpenRead(d + "a.bin")) // a file another reader has open still loads
+            Assert.Equal(new byte[] { 1, 2, 3 }, f.GetBytesFromFile(d + "a.bin"));
 
         var body = new byte[300000];
         new System.Random(7).NextBytes(body);
@@ -268,7 +270,8 @@ public class UtilityTests : IDisposable
             G.createFile(d .. 'new.txt')
             G.writeFileFromString('内容', d .. 'new.txt')
             G.addTextToTxt(d .. 'log', 'a.txt', 'x') G.addTextToTxt(d .. 'log', 'a.txt', 'y')
-            assert(G.readTxtFile(d .. 'new.txt') == '内容' and G.readTxtFile(d .. 'log/a.txt') == 'xy' and G.readTxtFile(d .. 'none') == '', 'files')");
+            assert(G.readTxtFile(d .. 'new.txt') == '内容' and G.readTxtFile(d .. 'log/a.txt') == 'xy' and G.readTxtFile(d .. 'none') == '', 'files')
+            assert(G.isFileNotEmpty(d .. 'new.txt') and not G.isFileNotEmpty(d .. 'none'), 'isFileNotEmpty')");
     }
 
     [Fact]
