@@ -143,10 +143,11 @@ internal class ConnectProcess : IDisposable
         if (!mIsThreadRunning)
         {
             // In the background a failure starts no retry thread, so no reconnect happens until
-            // something calls Connect or ReConnect.
+            // something calls Connect or ReConnect; Connecting is cleared so those calls go ahead.
             if (isInBackend)
             {
                 _l.e("游戏处理后台进程中，不再重新连接");
+                Connecting = false;
             }
             else
             {

@@ -16,6 +16,8 @@ internal class DiligentSendWrapper : ISendWrapper
         protocolData.seq = NetConstants.PROTOCOL_INDEX++;
         protocolData.Add(instructData);
         IoBuffer buffer = protocolData.Gen();
+        NetSpeedCal.Instance.SendProtocolCount++;
+        NetSpeedCal.Instance.SendInstructCount++;
 
         // Instructions with a response callback go over the HTTP channel so the reply reaches that
         // callback. Others go over the default channel.
@@ -51,9 +53,6 @@ internal class DiligentSendWrapper : ISendWrapper
                 CommunicationFactory.Instance.ErrorHandle();
             }
         }
-
-        NetSpeedCal.Instance.SendProtocolCount++;
-        NetSpeedCal.Instance.SendInstructCount++;
 
         return false;
     }

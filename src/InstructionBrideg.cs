@@ -121,6 +121,7 @@ public class InstructionBrideg : IDisposable, IReceptor
         }
         else if (instructData.model == NetConstants.MODULE_SYS && instructData.action == NetConstants.ACTION_CONNECT_SUCCESS) //连接服务器成功
         {
+            serverDisconnect = false;
             NetConstants.SESSION_ID = instructData.sessionid;
             _l.l("连接成功,id:{0}", NetConstants.SESSION_ID);
             bool repeat = connectProcess.isConnectedSuccess;

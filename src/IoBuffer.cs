@@ -109,7 +109,7 @@ public class IoBuffer
         data[pos++] = (byte)((val & 0x000000ff));
         if (pos > dataLen)
         {
-            dataLen += 4;
+            dataLen = pos;
         }
     }
 
@@ -123,7 +123,7 @@ public class IoBuffer
         data[pos++] = (byte)((val & 0x00ff));
         if (pos > dataLen)
         {
-            dataLen += 2;
+            dataLen = pos;
         }
     }
     /// <summary>
@@ -214,7 +214,7 @@ public class IoBuffer
         }
         if (pos > dataLen)
         {
-            dataLen += len;
+            dataLen = pos;
         }
     }
     public void PutBuffer(IoBuffer io, Int32 offset = 0)

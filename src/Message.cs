@@ -101,11 +101,12 @@ public class Message
                     {
                         // Nested layout: skipped 16-bit field, varint id, then the body. The field
                         // must already hold an instance whose MsgId matches; that instance is
-                        // parsed in place. An unknown field number or a null field throws here, so
-                        // the whole message fails.
+                        // parsed in place. Otherwise the body is read as an UndefinedMessage, so
+                        // the following fields stay in place. A null field throws here, so the
+                        // whole message fails.
                         io.GetInt16();
                         int subMsgId = io.GetVarint();
-                        if (_v.isNotNull(MessageMgr.Instance.Get(subMsgId)))
+                        if (_v.isNotNull(fieldInfo) && _v.isNotNull(MessageMgr.Instance.Get(subMsgId)))
                         {
                             Message msg = (Message)fieldInfo.GetValue(this);
                             if (msg.MsgId == subMsgId)
@@ -119,6 +120,7 @@ public class Message
                             {
                                 _l.e("消息体[{0}]协议不一致，属性[{1}],client[{2}] != server[{3}]",
                                     MsgId, MsgType, msg.MsgId, subMsgId);
+                                new UndefinedMessage(subMsgId).Parse(io);
                             }
 
                         }
@@ -145,7 +147,8 @@ public class Message
                         }
                         int subMsgId = io.GetVarint();
                         MessageInfo subMgsInfo = MessageMgr.Instance.Get(subMsgId);
-                        if (_v.isNotNull(subMgsInfo))
+                        // A list under an unknown field number is read as UndefinedMessages.
+                        if (_v.isNotNull(fieldInfo) && _v.isNotNull(subMgsInfo))
                         {
                             object flist = fieldInfo.GetValue(this);
                             // Elements go into the existing collection through its Add method.

@@ -204,7 +204,7 @@ class MessageFieldInfo
 						}
 						else if (fieldTag == 6) //long
 						{
-							return this.defaultIVal;
+							return (long)this.defaultIVal;
 						}
 						else if (fieldTag == 7) //list<int>
 						{

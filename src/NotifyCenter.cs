@@ -118,7 +118,7 @@ public class NotifyCenter : IDisposable
     /* 指令忽略网络异常http连接，lua脚本处理，如充值验证*/
     public void AddIgnoreAction(int action)
     {
-        this.ignoreNetErrorAction.Add(action, "");
+        this.ignoreNetErrorAction[action] = "";
     }
 
     /* 指令忽略网络异常http连接，lua脚本处理，如充值验证*/
@@ -383,11 +383,12 @@ public class NotifyCenter : IDisposable
     {
         new Thread(() =>
         {
+            Socket client = null;
             try
             {
                 _l.l("开始网络连接测试:{0}:{1}=========", ip, port);
                 IPEndPoint ipep = new IPEndPoint(IPAddress.Parse(ip), port);
-                Socket client = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
+                client = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
                 client.SendTimeout = 2000;
                 client.ReceiveTimeout = 2000;
                 IAsyncResult connResult = client.BeginConnect(ipep, null, null);
@@ -426,6 +427,10 @@ public class NotifyCenter : IDisposable
             }
             catch (Exception e) 
             {
+                if (client != null)
+                {
+                    client.Close();
+                }
                 _l.e(e);
                 _l.l("网络连接测试:{0}:{1}===================================失败！！！！", ip, port);
                 runUiThread(() =>

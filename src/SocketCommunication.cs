@@ -100,10 +100,9 @@ internal class SocketCommunication : ICommunication, IDisposable
             if (mSocket == null)
                 return;
 
-            if (!mSocket.Connected)
-                return;
-            
-            mSocket.Shutdown(SocketShutdown.Both);
+            // A socket whose connection already dropped is closed too, so its handle is released.
+            if (mSocket.Connected)
+                mSocket.Shutdown(SocketShutdown.Both);
             mSocket.Close();
             _l.l("socket close.");
         }
@@ -200,7 +199,15 @@ internal class SocketCommunication : ICommunication, IDisposable
 				if (mSocket == null || !mSocket.Connected) {
 					break;
 				}
-				int readLen = mSocket.Receive (dataLen);
+				// The header may arrive in pieces; a read of 0 bytes means the peer closed the
+				// connection, which ends the loop and is reported below.
+				int readLen = 0, headLen;
+				while (readLen < 4 && (headLen = mSocket.Receive (dataLen, readLen, 4 - readLen, SocketFlags.None)) > 0) {
+					readLen += headLen;
+				}
+				if (readLen < 4) {
+					break;
+				}
 				if (readLen == 4) {
 					int contentSize = WireFormat.GetInt32 (dataLen, 0);
 					contentSize = contentSize - 4;
@@ -235,10 +242,11 @@ internal class SocketCommunication : ICommunication, IDisposable
 
 							} else {
 								// Clearing mIsThreadRunning during a partial body ends this wait
-								// and drops the bytes read so far.
+								// and drops the bytes read so far, as does a read of 0 bytes (the
+								// peer closed), after which the next header read ends the loop.
 								Thread.Sleep (5);
 							}
-						} while(mIsThreadRunning);
+						} while(mIsThreadRunning && readCount > 0);
 					} else {
                         _l.l("接受信息位数不对");
 						// Marks that a failure was already reported, so the exit path below does
@@ -345,10 +353,8 @@ internal class SocketCommunication : ICommunication, IDisposable
 			if (mSocket == null)
 				return;
 
-			if (!mSocket.Connected)
-				return;
-
-			mSocket.Shutdown(SocketShutdown.Both);
+			if (mSocket.Connected)
+				mSocket.Shutdown(SocketShutdown.Both);
 			mSocket.Close();
 			_l.l("socket close.");
 

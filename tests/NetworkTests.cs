@@ -183,6 +183,59 @@ public class NetworkTests : IDisposable
     }
 
     [Fact]
+    public void Job4_AReconnectAfterAServerDisconnectOrAFailureInTheBackgroundIsRetriedAgain()
+    {
+        Connect();
+        server.Disconnect(0, "kicked");
+        Wait(() => Has(1, 7));
+        Lua("B:ReConnect()");
+        Wait(() => Has(1, NetConstants.ACTION_RECONNECT_SUCCESS));
+        Lua("seen = {}");
+        server.Close(); // the network drops after the reconnect: retried
+        Wait(() => Has(1, NetConstants.ACTION_RECONNECT_SUCCESS));
+
+        TcpListener closed = new TcpListener(IPAddress.Loopback, 0);
+        closed.Start();
+        closed.Stop();
+        string init = "B:initCommunication('127.0.0.1', {0}, '', CS.CommunicationType.SOCKET) ";
+        Lua(string.Format(init + "B:ChangedBackend(false) B:ReConnect() seen = {{}}", ((IPEndPoint)closed.LocalEndpoint).Port));
+        Wait(() => NetConstants.SESSION_ID == ""); // failed in the background: no retry until the app is back
+        int frames = 0;
+        Wait(() => ++frames > 5);
+        Lua(string.Format(init + "B:ChangedBackend(true) B:ReConnect()", server.Port));
+        Wait(() => Has(1, NetConstants.ACTION_RECONNECT_SUCCESS));
+    }
+
+    [Fact]
+    public void Job4_AHeaderInPiecesIsReadAndAPeerClosingMidFrameOrBetweenFramesIsALostConnection()
+    {
+        TcpListener raw = new TcpListener(IPAddress.Loopback, 0);
+        raw.Start();
+        Lua(string.Format("B:initCommunication('127.0.0.1', {0}, '', CS.CommunicationType.SOCKET) B:Connect(15000)", ((IPEndPoint)raw.LocalEndpoint).Port));
+        ProtocolData frame = NetConstants.Make();
+        frame.Add(NetConstants.Make(5, 77));
+        IoBuffer io = frame.Gen();
+        for (int conn = 1; conn <= 2; conn++)
+        {
+            Wait(() => raw.Pending());
+            using (Socket s = raw.AcceptSocket())
+            {
+                if (conn == 1)
+                {
+                    s.Send(io.DataBuffer, 0, 2, SocketFlags.None);
+                    Thread.Sleep(100);
+                    s.Send(io.DataBuffer, 2, io.Length - 2, SocketFlags.None);
+                    Wait(() => Has(5, 77));
+                    s.Send(io.DataBuffer, 0, 8, SocketFlags.None); // then closed mid-frame
+                }
+                s.Shutdown(SocketShutdown.Both); // the second one closes between frames
+            }
+        }
+        Wait(() => raw.Pending()); // each close was reported and retried
+        raw.Stop();
+    }
+
+    [Fact]
     public void Job5_SystemActionsNetTestAndTheClientErrorLog()
     {
         Connect();
