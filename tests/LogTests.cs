@@ -159,7 +159,7 @@ public class LogTests : IDisposable
 
         LogMonitor m = Connected(StartMonitor());
         m.SendDebugPath(dir);
-        Wait(() => GameMgr.RunModeData.ResourceMode == "FileSystem" && GameMgr.Instance.SearchPaths.Count >= 2);
+        Wait(() => GameMgr.RunModeData.ResourceMode == "FileSystem" && GameMgr.Instance.SearchPaths.Contains(dir + "Modular/"));
         Assert.Equal(new[] { dir + "StreamingAssets/", dir + "Modular/" }, GameMgr.Instance.SearchPaths.Take(2));
 
         GameMgr.Instance.InitSearchPath(); // main.lua from the data path
