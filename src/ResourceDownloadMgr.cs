@@ -316,7 +316,7 @@ public class ResourceDownloadMgr
         downIndex = 0;
         downTotalSize = 0;
         readyDownResFiles.Clear();
-        downloadComplete = null; failComplete = null; m_downloadProgress = null; m_downloadErrorAction = null;
+        downloadComplete = null; failComplete = null; m_downloadProgress = null; m_downloadErrorAction = null; m_startDownload = null;
         DynamicResData resData = null;
         if (NeedUpgrade(assetsBundleName, out resData) == 1)
         {
