@@ -27,14 +27,14 @@ public class SkyForceMgr
     {
         // Returns the indexId of the active enemy whose attack area holds this world point. A
         // miss, another collider or an inactive enemy gives 0.
-        Collider2D colls = Physics2D.OverlapPoint(position);
-        if (colls )
+        Collider2D collider = Physics2D.OverlapPoint(position);
+        if (collider )
         {
-            if (colls.transform.parent.transform.name == "EnemyCollision")
+            if (collider.transform.parent.name == "EnemyCollision")
             {
                // EnemyControl sits three levels above the collider. "EnemyCollision" is the first
                // of them.
-               EnemyControl enemyControl=colls.transform.parent.parent.parent.transform.GetComponent<EnemyControl>();
+               EnemyControl enemyControl=collider.transform.parent.parent.parent.GetComponent<EnemyControl>();
                 if (enemyControl.isActive)
                 {
                     return enemyControl.indexId;
