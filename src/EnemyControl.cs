@@ -58,17 +58,17 @@ public class EnemyControl : MonoBehaviour
     {
         // 57.29578 turns radians into degrees. The result lies in 0..360: (0,-1) gives 90, then
         // -90, then 270.
-        float a = (57.29578f * Mathf.Acos(pt.x / pt.magnitude));
+        float angle = (57.29578f * Mathf.Acos(pt.x / pt.magnitude));
         if (pt.y < 0f)
         {
-            a = -a;
+            angle = -angle;
         }
-        if (a < 0f)
+        if (angle < 0f)
         {
-            a = 360f + a;
+            angle = 360f + angle;
         }
 
-        return a;
+        return angle;
     }
 
     public bool isInScreen() {
