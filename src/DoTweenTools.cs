@@ -27,14 +27,14 @@ public class DoTweenTools {
     {
         // Like DOLocalMove but in world space. Neither move helper sets SetUpdate(true), so both
         // follow scaled time and stop while Time.timeScale is 0.
-        Tweener localMove = go.transform.DOMove(endValue, time);
-        localMove.SetEase(easeType);
-        localMove.OnComplete(() =>
+        Tweener tweener = go.transform.DOMove(endValue, time);
+        tweener.SetEase(easeType);
+        tweener.OnComplete(() =>
         {
             if (completeHander != null)
                 completeHander.Call(go, param);
         });
-        return localMove;
+        return tweener;
     }
     // 缩放物体
     public static Tweener DOScale(GameObject go, Vector3 endValue, float time, LuaFunction completeHander = null,
@@ -122,8 +122,7 @@ public class DoTweenTools {
     // 2个float值变化
     public static Tweener Tof(float fFrom, float fTo, float fDuration, LuaFunction onUpdate = null, Ease easeType = Ease.Linear)
     {
-        float fValue = 0f;
-        fValue = fFrom;
+        float fValue = fFrom;
         // The tweened value lives in a captured local, so each call keeps its own copy.
         Tweener tweener = DOTween.To(() => { return fValue; }, x => { fValue = x; }, fTo, fDuration);
         tweener.SetEase(easeType);
@@ -152,25 +151,24 @@ public class DoTweenTools {
     // 2个int值变化
     public static Tweener Toi(int iFrom, int iTo, float fDuration, LuaFunction onUpdate = null, Ease easeType = Ease.Linear)
     {
-        int fValue = 0;
-        fValue = iFrom;
+        int iValue = iFrom;
         // Same contract as Tof, but the value is an int throughout.
-        Tweener tweener = DOTween.To(() => { return fValue; }, x => { fValue = x; }, iTo, fDuration);
+        Tweener tweener = DOTween.To(() => { return iValue; }, x => { iValue = x; }, iTo, fDuration);
         tweener.SetEase(easeType);
         tweener.SetUpdate(true);
         if (onUpdate != null)
         {
             tweener.OnUpdate(() =>
             {
-                onUpdate.Call(fValue, 0);
+                onUpdate.Call(iValue, 0);
             });
         }
         tweener.OnComplete(() =>
         {
-            fValue = iTo;
+            iValue = iTo;
             if (onUpdate != null)
             {
-                onUpdate.Call(fValue, 1);
+                onUpdate.Call(iValue, 1);
             }
         });
         return tweener;
