@@ -77,8 +77,6 @@ public class TrackControl : MonoBehaviour
             // speed of 100 reaches 0 after 100 frames.
             speed = Mathf.Clamp(speed + addSpeed, 0, maxSpeed);
 
-            Vector3 euler = transform.rotation.eulerAngles;
-             
             float angle = GTools.getAngle(transform.position, targetPoint);
             var dir = Quaternion.Euler(0, 0, angle) * Vector3.right;
 
@@ -86,8 +84,8 @@ public class TrackControl : MonoBehaviour
             {
                 transform.rotation = Quaternion.Euler(0, 0, angle);
             }
-            var vector3 = dir * speed*Time.deltaTime;
-            transform.position = transform.position + vector3;
+            var movement = dir * speed*Time.deltaTime;
+            transform.position = transform.position + movement;
             // The squared compare avoids a square root. A radius of 100 means within 10000 squared
             // units.
             if ((transform.position - targetPoint).sqrMagnitude < succseeRadius * succseeRadius)//目标位置

@@ -38,24 +38,24 @@ public class UIGroupGrey : MonoBehaviour
         {
             var color = textList[i].color;
             var grey = color.r * 0.299f + color.g * 0.587f + color.b * 0.114f;
-            Color colorDark = new Color(grey, grey, grey, color.a);
-            textColorMap.Add(textList[i], new Color[2] { color, colorDark });
+            Color colorGrey = new Color(grey, grey, grey, color.a);
+            textColorMap.Add(textList[i], new Color[2] { color, colorGrey });
         }
         var outlineList = gameObject.GetComponentsInChildren<Outline>();
         for (int i = 0; i < outlineList.Length; i++)
         {
             var color = outlineList[i].effectColor;
             var grey = color.r * 0.299f + color.g * 0.587f + color.b * 0.114f;
-            Color colorDark = new Color(grey, grey, grey, color.a);
-            outlineColorMap.Add(outlineList[i], new Color[2] { color, colorDark });
+            Color colorGrey = new Color(grey, grey, grey, color.a);
+            outlineColorMap.Add(outlineList[i], new Color[2] { color, colorGrey });
         }
         var shadowList = gameObject.GetComponentsInChildren<Shadow>();
         for (int i = 0; i < shadowList.Length; i++)
         {
             var color = shadowList[i].effectColor;
             var grey = color.r * 0.299f + color.g * 0.587f + color.b * 0.114f;
-            Color colorDark = new Color(grey, grey, grey, color.a);
-            shadowColorMap.Add(shadowList[i], new Color[2] { color, colorDark });
+            Color colorGrey = new Color(grey, grey, grey, color.a);
+            shadowColorMap.Add(shadowList[i], new Color[2] { color, colorGrey });
         }
         isInited = true;
     }

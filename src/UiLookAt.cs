@@ -13,9 +13,9 @@ public class UiLookAt : MonoBehaviour
         if (lookCamera)
         {
             
-            Vector3 v = lookCamera.transform.position;
-            v.x = transform.position.x;
-            transform.LookAt(v);
+            Vector3 lookPos = lookCamera.transform.position;
+            lookPos.x = transform.position.x;
+            transform.LookAt(lookPos);
         }
     }
 }

@@ -53,8 +53,7 @@ public class WingmanControl : MonoBehaviour
         {
              // Each frame closes deltaTime*10 of the gap, about a sixth at 60 fps. It stops while
              // either plane is inactive.
-             Vector2 vector2 = Vector2.Lerp(rectTransform.anchoredPosition, targetTransform.anchoredPosition + offset * azimuth, Time.deltaTime*10);
-            rectTransform.anchoredPosition = vector2;
+            rectTransform.anchoredPosition = Vector2.Lerp(rectTransform.anchoredPosition, targetTransform.anchoredPosition + offset * azimuth, Time.deltaTime*10);
         }
     }
 }
