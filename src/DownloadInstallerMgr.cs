@@ -81,10 +81,9 @@ public class DownloadInstallerMgr : MonoBehaviour
 		{
 			uwr.timeout = autoDeay;
 
-			UnityWebRequest temp = uwr;
 			DownloadHandlerFile dh = new DownloadHandlerFile(currentApkLocalFileName);
-			temp.downloadHandler = dh;
-			UnityWebRequestAsyncOperation op = temp.SendWebRequest();
+			uwr.downloadHandler = dh;
+			UnityWebRequestAsyncOperation op = uwr.SendWebRequest();
 			int currentPro = 0;
 			while (!op.isDone)
 			{
