@@ -14,13 +14,13 @@ public class Md5Util
         MD5 md5 =new MD5CryptoServiceProvider();   
                
         //取得字节码
-        byte[] b= md5.ComputeHash(Encoding.UTF8.GetBytes(str));           
+        byte[] hash= md5.ComputeHash(Encoding.UTF8.GetBytes(str));           
                
         //转为string格式的
         StringBuilder ret=new StringBuilder();
-        for(int i=0;i<b.Length;i++)
+        for(int i=0;i<hash.Length;i++)
         {
-            ret.Append(b[i].ToString("x2"));              
+            ret.Append(hash[i].ToString("x2"));              
         }
         return ret.ToString();
 	}
@@ -31,14 +31,14 @@ public class Md5Util
         MD5 md5 =new MD5CryptoServiceProvider();
                
         //计算哈希值
-        byte[] b= md5.ComputeHash(bytes);
+        byte[] hash= md5.ComputeHash(bytes);
         
 
         StringBuilder ret= new StringBuilder();
 
-        for(int i=0;i<b.Length;i++)
+        for(int i=0;i<hash.Length;i++)
         {
-            ret.Append(b[i].ToString("x2"));               
+            ret.Append(hash[i].ToString("x2"));               
         }
 
         return ret.ToString();
@@ -52,12 +52,12 @@ public class Md5Util
 	public static string GetFromBytes(byte[] bytes, int offset, int count)
 	{
 		MD5 md5 =new MD5CryptoServiceProvider();
-		byte[] b= md5.ComputeHash(bytes, offset, count);
+		byte[] hash= md5.ComputeHash(bytes, offset, count);
 
 		StringBuilder ret= new StringBuilder();
-		for(int i=0;i<b.Length;i++)
+		for(int i=0;i<hash.Length;i++)
 		{
-			ret.Append(b[i].ToString("x2"));               
+			ret.Append(hash[i].ToString("x2"));               
 		}
 
 		return ret.ToString();
@@ -69,13 +69,13 @@ public class Md5Util
         {
             FileStream file =new FileStream(fileName,FileMode.Open,FileAccess.Read,FileShare.Read);
             MD5 mD5 =new MD5CryptoServiceProvider();
-            byte[] b= mD5.ComputeHash(file);
+            byte[] hash= mD5.ComputeHash(file);
             file.Close();
             StringBuilder ret =new StringBuilder();
             
-            for(int i=0;i<b.Length;i++)
+            for(int i=0;i<hash.Length;i++)
             {
-                ret.Append(b[i].ToString("x2"));               
+                ret.Append(hash[i].ToString("x2"));               
             }
             return ret.ToString();
         }
