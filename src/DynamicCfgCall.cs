@@ -25,10 +25,10 @@ public class DynamicCfgCall
     public static LuaTable GetGateway()
     {
         LuaTable gateway = LuaMgr.Instance.Env.NewTable();
-        GatewayServer g = UpgradeMgr.Instance.DynamicCfg.GatewayServer;
-        gateway.Set<string, int>("Tag", g.Tag);
-        gateway.Set<string, string>("Ip", g.Ip);
-        gateway.Set<string, int>("Port", g.Port);
+        GatewayServer server = UpgradeMgr.Instance.DynamicCfg.GatewayServer;
+        gateway.Set<string, int>("Tag", server.Tag);
+        gateway.Set<string, string>("Ip", server.Ip);
+        gateway.Set<string, int>("Port", server.Port);
         return gateway;
     }
 
