@@ -429,7 +429,7 @@ public class UpgradeMgr {
 
 					int size = _c.ToInt(installFile["size"]);
 					DownloadInstallerMgr.Instance.downloadRes(_c.ToStr(installFile["urlPath"]) + _c.ToStr(installFile["path"]),
-						_c.ToStr(installFile["name"]), size, _c.ToLong(installFile["crc"]), DownloadApkHandleReRese);
+						_c.ToStr(installFile["name"]), size, _c.ToLong(installFile["crc"]), DownloadApkHandle);
 
 					startTicks = 0;
 
@@ -478,12 +478,12 @@ public class UpgradeMgr {
 
 	IEnumerator BeginDown(string notice) {
 		yield return new WaitForEndOfFrame();
-		DownloadMgr.Instance.download(DownloadResHandleReRese);
+		DownloadMgr.Instance.download(DownloadResHandle);
 		ShowNotice(notice);
         yield return new WaitForEndOfFrame();
 	}
 
-	private void DownloadResHandleReRese(ResCfgData cfgData, int index, DownloadEventType type, float progress)
+	private void DownloadResHandle(ResCfgData cfgData, int index, DownloadEventType type, float progress)
 	{
 		resIndex = index + 1;
 		_l.l("-------------------  index:{0},type:{1},progress:{2}  -------------------", index, type, progress);
@@ -568,7 +568,7 @@ public class UpgradeMgr {
 	private int resIndex = 1;
 	private int resProCount = 10;
 	private long startTicks = 0;
-	private void DownloadApkHandleReRese(ResCfgData cfgData, DownloadEventType type, float progress, long downloadBytes)
+	private void DownloadApkHandle(ResCfgData cfgData, DownloadEventType type, float progress, long downloadBytes)
 	{
 		_l.l("-------------------  type:{0},progress:{1}  -------------------", type, progress);
 		if (type == DownloadEventType.DOWNLOAD)
@@ -578,9 +578,9 @@ public class UpgradeMgr {
 
 			if (startTicks == 0)
 			{
-				startTicks = (long)DateTime.Now.TimeOfDay.Ticks / 10000 - 1;
+				startTicks = DateTime.Now.TimeOfDay.Ticks / 10000 - 1;
 			}
-			long time = (long)DateTime.Now.TimeOfDay.Ticks / 10000 - startTicks;
+			long time = DateTime.Now.TimeOfDay.Ticks / 10000 - startTicks;
 			long speed = (long)((downloadBytes * 1.0 / time) * 1000);
 			if (speed < 0) {
 				speed = 0;
@@ -723,29 +723,29 @@ public class UpgradeMgr {
 			IPAddress ipAd = IPAddress.Parse(ip);//解析IP地址
 			IPEndPoint point = new IPEndPoint(ipAd, port);
 
-			Socket s = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
-			s.SendTimeout = 2000;
-			s.ReceiveTimeout = 2000;
+			Socket socket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
+			socket.SendTimeout = 2000;
+			socket.ReceiveTimeout = 2000;
 
-			IAsyncResult result = s.BeginConnect(point, null, null);
+			IAsyncResult result = socket.BeginConnect(point, null, null);
 			result.AsyncWaitHandle.WaitOne(1000, true);
 			if (!result.IsCompleted)
 			{
 				callback(0);
-				s.Close();
+				socket.Close();
 				_l.l("网络连接测试:{0}:{1}===================================失败！！！！", ip, port);
 			}
 			else {
-				if (s.Connected)
+				if (socket.Connected)
 				{
 					callback(1);
-					_l.l("网络连接测试:{0}:{1},{2}==============成功", ip, port, s.Connected);
-					s.Close();
+					_l.l("网络连接测试:{0}:{1},{2}==============成功", ip, port, socket.Connected);
+					socket.Close();
 				}
 				else
 				{
 					callback(0);
-					s.Close();
+					socket.Close();
 					_l.l("网络连接测试:{0}:{1}===================================失败！！！！", ip, port);
 				}
 			}
