@@ -125,7 +125,7 @@ public class MessageFieldAttribute : Attribute
         )
         : this(index, fieldTag, 0, "", 0)
     {
-        if(fieldTag ==4 || fieldTag==5)
+        if(fieldTag ==(int)MessageFieldTag.OBJECT || fieldTag==(int)MessageFieldTag.LIST)
         { // message or list<message>
             this.MsgId = msgIdOrDefaultVal;
         }
@@ -179,15 +179,15 @@ class MessageFieldInfo
 					else
 					{
 						// Missing scalar fields return their default without storing it.
-						if (fieldTag == 1 || fieldTag == 3)//int
+						if (fieldTag == (int)MessageFieldTag.INT || fieldTag == (int)MessageFieldTag.SYNT)//int
 						{
 							return this.defaultIVal;
 						}
-						else if (fieldTag == 2)//string
+						else if (fieldTag == (int)MessageFieldTag.STRING)//string
 						{
 							return this.defaultSVal;
 						}
-						else if (fieldTag == 4) //message
+						else if (fieldTag == (int)MessageFieldTag.OBJECT) //message
 						{
 							// Missing message and list fields are created and stored, so later
 							// reads return the same instance and changes to it persist.
@@ -196,27 +196,27 @@ class MessageFieldInfo
 							objValues[this.name] = msg;
 							return msg;
 						}
-						else if (fieldTag == 5)//list
+						else if (fieldTag == (int)MessageFieldTag.LIST)//list
 						{
 							List<DefMessage> list = new List<DefMessage>();
 							objValues[this.name] = list;
 							return list;
 						}
-						else if (fieldTag == 6) //long
+						else if (fieldTag == (int)MessageFieldTag.LONG) //long
 						{
 							return (long)this.defaultIVal;
 						}
-						else if (fieldTag == 7) //list<int>
+						else if (fieldTag == (int)MessageFieldTag.INT_ARRAY) //list<int>
 						{
-							List<int> i64 = new List<int>();
-							objValues[this.name] = i64;
-							return i64;
+							List<int> intList = new List<int>();
+							objValues[this.name] = intList;
+							return intList;
 						}
-						else if (fieldTag == 0) //list<string>
+						else if (fieldTag == (int)MessageFieldTag.STRING_ARRAY) //list<string>
 						{
-							List<string> i64 = new List<string>();
-							objValues[this.name] = i64;
-							return i64;
+							List<string> stringList = new List<string>();
+							objValues[this.name] = stringList;
+							return stringList;
 						}
 					}
 					return null;
@@ -266,14 +266,14 @@ class MessageFieldInfo
 				{
 					return 0;
 				}
-				if (fieldTag == 1 || fieldTag == 3) // int 
+				if (fieldTag == (int)MessageFieldTag.INT || fieldTag == (int)MessageFieldTag.SYNT) // int 
 				{
 					if ((int)val == defaultIVal)
 					{
 						return 0;
 					}
 				}
-				else if (fieldTag == 2) // string
+				else if (fieldTag == (int)MessageFieldTag.STRING) // string
 				{
 					if ((string)val == defaultSVal)
 					{
@@ -285,28 +285,28 @@ class MessageFieldInfo
 					}
 				}
 
-				else if (fieldTag == 5) // list<message>
+				else if (fieldTag == (int)MessageFieldTag.LIST) // list<message>
 				{
 					if ((_v.isEmpty((System.Collections.ICollection)val)))
 					{
 						return 0;
 					}
 				}
-				else if (fieldTag == 6) // int64
+				else if (fieldTag == (int)MessageFieldTag.LONG) // int64
 				{
 					if ((long)val == defaultIVal)
 					{
 						return 0;
 					}
 				}
-                else if (fieldTag == 7) // list<int>
+                else if (fieldTag == (int)MessageFieldTag.INT_ARRAY) // list<int>
                 {
                     if ((_v.isEmpty((System.Collections.Generic.ICollection<int>)val)))
                     {
                         return 0;
                     }
                 }
-                else if (fieldTag == 0) // list<string>
+                else if (fieldTag == (int)MessageFieldTag.STRING_ARRAY) // list<string>
                 {
                     if ((_v.isEmpty((System.Collections.Generic.ICollection<string>)val)))
                     {
