@@ -51,10 +51,10 @@ public class Message
                 Dictionary<int, MessageFieldInfo> fields = mi.fields;
                 for (int i = 0; i < size; i++)
                 {
-                    Byte tags = io.Get();
-                    Byte tag = WireFormat.GetTagWireType(tags);
-                    String MsgType = WireFormat.ConvFieldName(tag);
-                    Byte index = WireFormat.GetTagFieldNumber(tags);
+                    Byte tag = io.Get();
+                    Byte wireType = WireFormat.GetTagWireType(tag);
+                    String typeName = WireFormat.ConvFieldName(wireType);
+                    Byte index = WireFormat.GetTagFieldNumber(tag);
                     MessageFieldInfo fieldInfo = null;
                     // Unknown field numbers are still decoded by wire type, so the following
                     // fields are read from the right position.
@@ -64,19 +64,19 @@ public class Message
                     }
                     if (_v.isNotNull(fieldInfo))
                     {
-                        if (tag != fieldInfo.fieldTag)
+                        if (wireType != fieldInfo.fieldTag)
                         {
                             _l.e("消息体[{0}]属性[{1}]类型不一致 client[{2}] != server[{3}]",
                                 MsgId, fieldInfo.name,
                                 WireFormat.ConvFieldName(fieldInfo.fieldTag),
-                                MsgType
+                                typeName
                                 );
                         }
                     }
                     else
                     {
                         _l.e("消息体[{0}]协议不一致，未找索引为[{1}:{2}]的属性",
-                            MsgId, index, MsgType
+                            MsgId, index, typeName
                             );
                     }
                     // val stays null for the nested and list types; they fill the field object in
@@ -85,19 +85,19 @@ public class Message
 
                     // Wire types: 1 unsigned varint, 2 string, 3 zigzag int, 4 nested message, 5
                     // message list, 6 varlong, 7 int list, 0 string list.
-                    if (tag == 1)
+                    if (wireType == WireFormat.WIRETYPE_VARINT)
                     {
                         val = io.GetVarint();
                     }
-                    else if (tag == 2)
+                    else if (wireType == WireFormat.WIRETYPE_LENGTH_DELIMITED)
                     {
                         val = io.GetString();
                     }
-                    else if (tag == 3)
+                    else if (wireType == WireFormat.WIRETYPE_ZIPZAP_INT)
                     {
                         val = io.GetVarintZipzap();
                     }
-                    else if (tag == 4)
+                    else if (wireType == WireFormat.WIRETYPE_START_GROUP)
                     {
                         // Nested layout: skipped 16-bit field, varint id, then the body. The field
                         // must already hold an instance whose MsgId matches; that instance is
@@ -119,7 +119,7 @@ public class Message
                             else
                             {
                                 _l.e("消息体[{0}]协议不一致，属性[{1}],client[{2}] != server[{3}]",
-                                    MsgId, MsgType, msg.MsgId, subMsgId);
+                                    MsgId, typeName, msg.MsgId, subMsgId);
                                 new UndefinedMessage(subMsgId).Parse(io);
                             }
 
@@ -134,7 +134,7 @@ public class Message
                                 ,MsgId,index);
                         }
                     }
-                    else if (tag == 5)
+                    else if (wireType == WireFormat.WIRETYPE_END_GROUP)
                     {
                         // List layout: skipped 16-bit field and varint count. A count of 0 has no
                         // element id. Otherwise a varint element id is followed by the elements.
@@ -187,11 +187,11 @@ public class Message
                         }
 
                     }
-                    else if (tag == 6)
+                    else if (wireType == WireFormat.WIRETYPE_VARLONG)
                     {
                         val = io.GetVarlong();
                     }
-                    else if (tag == 7)
+                    else if (wireType == WireFormat.WIRETYPE_VARINT_LIST)
                     {
                         // Unlike message lists, int lists have no 16-bit prefix: a count, then the
                         // varints. The values are read even when the field is unknown or the
@@ -221,7 +221,7 @@ public class Message
                             }
                         }
                     }
-                    else if (tag == 0)//字符串类型
+                    else if (wireType == WireFormat.WIRETYPE_LENGTH_DELIMITED_LIST)//字符串类型
                     {
                         // Same layout as the int list, with strings instead of varints.
                         int strlist_len = io.GetVarint();
@@ -308,34 +308,33 @@ public class Message
                 object obj = null;
                 if (item.NeedGen(this, ref obj) == 0)
                     continue;
-                int i = item.index;
-                int n = item.fieldTag;
-                String fieldTyp = WireFormat.ConvFieldName(n);
-                Byte tags = WireFormat.MakeTag((Byte)i, (Byte)n);
+                int index = item.index;
+                int fieldTag = item.fieldTag;
+                String fieldTyp = WireFormat.ConvFieldName(fieldTag);
+                Byte tag = WireFormat.MakeTag((Byte)index, (Byte)fieldTag);
 
-                io.Put(tags);
-                if (n == 1)
+                io.Put(tag);
+                if (fieldTag == WireFormat.WIRETYPE_VARINT)
                 {
                     // Negative values of type 1 are written as 0 with a warning; type 3 carries
                     // signed values.
                     int value = (int)obj;
                     if (value < 0)
                     {
-                        _l.w("消息体[{0}]，属性[{1}:{2}]存在负数，请使用syint类型", MsgId, i, fieldTyp);
+                        _l.w("消息体[{0}]，属性[{1}:{2}]存在负数，请使用syint类型", MsgId, index, fieldTyp);
                         value = 0;
                     }
                     io.PutVarint(value);
                 }
-                else if (n == 2)
+                else if (fieldTag == WireFormat.WIRETYPE_LENGTH_DELIMITED)
                 {
                     io.PutString((String)obj);
                 }
-                else if (n == 3)
+                else if (fieldTag == WireFormat.WIRETYPE_ZIPZAP_INT)
                 {
-                    int tmp = (int)obj;
-                    io.PutVarintZipzap(tmp);
+                    io.PutVarintZipzap((int)obj);
                 }
-                else if (n == 4)
+                else if (fieldTag == WireFormat.WIRETYPE_START_GROUP)
                 {
                     // Writes the declared item.msgId, not the instance's own id. A null instance
                     // writes the header without a body.
@@ -347,7 +346,7 @@ public class Message
                         msg.Gen(io);
                     }
                 }
-                else if (n == 5)
+                else if (fieldTag == WireFormat.WIRETYPE_END_GROUP)
                 {
                     io.PutInt16(0);
                     ICollection list = (ICollection)obj;
@@ -365,39 +364,36 @@ public class Message
                         }
                     }
                 }
-                else if (n == 6)
+                else if (fieldTag == WireFormat.WIRETYPE_VARLONG)
                 {
-                    long value = (long)obj;
-                    io.putVarlong(value);
+                    io.putVarlong((long)obj);
 
                 }
-                else if (n == 7)
+                else if (fieldTag == WireFormat.WIRETYPE_VARINT_LIST)
                 {
                     // Int list: count, then each value; negatives are written as 0 with a warning.
                     ICollection<int> llist = (ICollection<int>)obj;
-                    int tmpSize = llist.Count;
-                    io.PutVarint(tmpSize);
+                    io.PutVarint(llist.Count);
 
                     foreach(int tmpint in llist)
                     {
                         if (tmpint <0)
                         {
-                            _l.w("消息体[{0}]，属性[{1}:{2}]存在负数，请使用syint类型", MsgId, i, fieldTyp);
+                            _l.w("消息体[{0}]，属性[{1}:{2}]存在负数，请使用syint类型", MsgId, index, fieldTyp);
                             io.PutVarint(0);
                             continue;
                         }
                         io.PutVarint(tmpint);
                     }
                 }
-                else if (n == 0)
+                else if (fieldTag == WireFormat.WIRETYPE_LENGTH_DELIMITED_LIST)
                 {
                     ICollection<String> llist = (ICollection<String>)obj;
-                    int tmpSize = llist.Count;
-                    io.PutVarint(tmpSize);
+                    io.PutVarint(llist.Count);
 
-                    foreach(String tmpint in llist)
+                    foreach(String str in llist)
                     {
-                        io.PutString(tmpint);
+                        io.PutString(str);
                     }
                 }
             }
