@@ -54,10 +54,10 @@ internal class ConnectProcess : IDisposable
             mConnectParam.LastConnectTime = _c.GetCurrentTime();
         }
 
-        ICommunication Com = CommunicationFactory.Instance.get();
-        if (_v.isNotNull(Com))
+        ICommunication communication = CommunicationFactory.Instance.get();
+        if (_v.isNotNull(communication))
         {
-            Com.Connect(mConnectParam.ConnectTimeout);
+            communication.Connect(mConnectParam.ConnectTimeout);
         }
         else
         {
@@ -87,10 +87,10 @@ internal class ConnectProcess : IDisposable
         }
         isConnectedSuccess = true;
         Connected = false;
-        ICommunication Com = CommunicationFactory.Instance.get();
-        if (_v.isNotNull(Com))
+        ICommunication communication = CommunicationFactory.Instance.get();
+        if (_v.isNotNull(communication))
         {
-            Com.Connect(mConnectParam.ConnectTimeout);
+            communication.Connect(mConnectParam.ConnectTimeout);
         }
         else
         {
@@ -255,10 +255,10 @@ internal class ConnectProcess : IDisposable
                 if (mConnectParam.ConnectFialCallback)
                 {
                     mConnectParam.ConnectFialCallback = false;
-					ICommunication Com = CommunicationFactory.Instance.get();
-					if(_v.isNotNull(Com))
+					ICommunication communication = CommunicationFactory.Instance.get();
+					if(_v.isNotNull(communication))
 					{
-						Com.Connect(mConnectParam.ConnectTimeout);
+						communication.Connect(mConnectParam.ConnectTimeout);
 					}
                 }
             }

@@ -23,10 +23,10 @@ internal class DiligentSendWrapper : ISendWrapper
         // callback. Others go over the default channel.
         if (_v.isNotNull(instructData.message.ResponseCallback))
         {
-            ICommunication Com = CommunicationFactory.Instance.getHttp();
-            if (_v.isNotNull(Com))
+            ICommunication communication = CommunicationFactory.Instance.getHttp();
+            if (_v.isNotNull(communication))
             {
-               return Com.Send( instructData.model, instructData.action, buffer, instructData.message.ResponseCallback);
+               return communication.Send( instructData.model, instructData.action, buffer, instructData.message.ResponseCallback);
 
             }
             else
@@ -43,10 +43,10 @@ internal class DiligentSendWrapper : ISendWrapper
         }
         else
         {
-            ICommunication Com = CommunicationFactory.Instance.get();
-            if (_v.isNotNull(Com))
+            ICommunication communication = CommunicationFactory.Instance.get();
+            if (_v.isNotNull(communication))
             {
-              return  Com.Send( instructData.model, instructData.action, buffer);
+              return  communication.Send( instructData.model, instructData.action, buffer);
             }
             else
             {
@@ -102,7 +102,7 @@ public class LazySendWrapper : ISendWrapper
 			}
 			try
 			{
-				List<InstructData> mDatas = null;
+				List<InstructData> batch = null;
 				lock (sendData)
 				{
 					if (sendData.Count > 0)
@@ -110,16 +110,16 @@ public class LazySendWrapper : ISendWrapper
 						// The queue is copied and cleared together under the lock, so an
 						// instruction added meanwhile lands in either this batch or the next,
 						// never both or neither.
-						mDatas = new List<InstructData>();
-						mDatas.AddRange(sendData);
+						batch = new List<InstructData>();
+						batch.AddRange(sendData);
 						sendData.Clear();
 					}
 
-					if (_v.isNotNull(mDatas))
+					if (_v.isNotNull(batch))
 					{
 						// RealSend runs while sendData is still locked, so Send callers wait until
 						// the batch has been handed to the channel.
-						RealSend(mDatas);
+						RealSend(batch);
 					}
 				}
 
