@@ -43,27 +43,27 @@ public class InstructData
         sessionid = io.GetString();
 
         io.GetInt16();
-        int iLen = io.GetVarint();
+        int msgId = io.GetVarint();
         {
-            if (iLen == 0)
+            if (msgId == 0)
             {
                 return true;
             }
-            MessageInfo mi = MessageMgr.Instance.Get(iLen);
+            MessageInfo mi = MessageMgr.Instance.Get(msgId);
             if (_v.isNotNull(mi))
             {
                 message = mi.CreateMsg();
                 if (_v.isNull(message) || !message.Parse(io))
                 {
-                    _l.e("解析消息体异常:{0}", iLen);
+                    _l.e("解析消息体异常:{0}", msgId);
                     return false;
                 }
             }
             else
             {
-                UndefinedMessage undef_mgs = new UndefinedMessage(iLen);
+                UndefinedMessage undef_mgs = new UndefinedMessage(msgId);
                 undef_mgs.Parse(io);
-                _l.e("未注册消息体:{0},数据:{1}", iLen, undef_mgs.ToString());
+                _l.e("未注册消息体:{0},数据:{1}", msgId, undef_mgs.ToString());
             }
 
         }

@@ -6,7 +6,7 @@ internal class ReceiveProcess : IDisposable
 {
 	private bool mIsThreadRunning = false;
     private Thread mReceiveThread;
-    private List<InstructData> mReceiveProcess = new List<InstructData>();
+    private List<InstructData> mReceiveData = new List<InstructData>();
 
     private IReceptor receptor;
 
@@ -24,11 +24,11 @@ internal class ReceiveProcess : IDisposable
 
     public void ReceiveData(InstructData instructData)
     {
-        lock (mReceiveProcess)
+        lock (mReceiveData)
         {
-            mReceiveProcess.Add(instructData);
+            mReceiveData.Add(instructData);
             // Wakes the receive thread if it is blocked in Monitor.Wait.
-            System.Threading.Monitor.Pulse(mReceiveProcess);
+            System.Threading.Monitor.Pulse(mReceiveData);
         }
     }
 
@@ -44,18 +44,18 @@ internal class ReceiveProcess : IDisposable
 			try
 			{
                 InstructData instructData = null;
-                lock (mReceiveProcess)
+                lock (mReceiveData)
                 {
-                    if (mReceiveProcess.Count > 0)
+                    if (mReceiveData.Count > 0)
                     {
                         // Items are handled first in, first out.
-                        instructData = mReceiveProcess[0];
-                        mReceiveProcess.RemoveAt(0);
+                        instructData = mReceiveData[0];
+                        mReceiveData.RemoveAt(0);
                     }
 
                     if (instructData == null)
                     {
-                        Monitor.Wait(mReceiveProcess);
+                        Monitor.Wait(mReceiveData);
                         continue;
                     }
 
@@ -84,10 +84,10 @@ internal class ReceiveProcess : IDisposable
         // The flag alone cannot wake a thread blocked in Monitor.Wait. The marker plus Pulse wakes
         // it, and the short sleep gives it time to exit before Abort.
         mIsThreadRunning = false;
-        lock (mReceiveProcess)
+        lock (mReceiveData)
         {
-            mReceiveProcess.Add(new InstructData(0, 0));  //确保接收线程不会锁住
-            System.Threading.Monitor.Pulse(mReceiveProcess);
+            mReceiveData.Add(new InstructData(0, 0));  //确保接收线程不会锁住
+            System.Threading.Monitor.Pulse(mReceiveData);
         }
         Thread.Sleep(10);
         if (mReceiveThread != null && mReceiveThread.IsAlive)

@@ -185,7 +185,7 @@ internal class SocketCommunication : ICommunication, IDisposable
     private void RunReceiveThread()
     {
 		
-		bool needUnpow = false;
+		bool failureReported = false;
 
 		while (true)
 		{
@@ -220,16 +220,16 @@ internal class SocketCommunication : ICommunication, IDisposable
 						// chunk.
 						byte[] chunk = new byte[Math.Max (1, Math.Min (contentSize, mSocket.ReceiveBufferSize))];
 						MemoryStream received = new MemoryStream (chunk.Length);
-						int readLen2 = 0;
+						int bodyReadLen = 0;
 						int readCount = 0;
 						do {
 							// Each read asks only for the bytes still missing, so bytes of the
 							// next frame are not consumed here.
-							readCount = mSocket.Receive (chunk,0,Math.Min (chunk.Length, contentSize-readLen2),SocketFlags.None);
+							readCount = mSocket.Receive (chunk,0,Math.Min (chunk.Length, contentSize-bodyReadLen),SocketFlags.None);
 							received.Write (chunk, 0, readCount);
-							readLen2 += readCount;
+							bodyReadLen += readCount;
 
-							if (readLen2 == contentSize) {
+							if (bodyReadLen == contentSize) {
 								byte[] data = received.ToArray ();
                                 NetSpeedCal.Instance.DownstreamFlow += (contentSize + 4);
                                 // ReceiveData returns false only when there is no receptor; that
@@ -251,7 +251,7 @@ internal class SocketCommunication : ICommunication, IDisposable
                         _l.l("接受信息位数不对");
 						// Marks that a failure was already reported, so the exit path below does
 						// not report it again.
-						needUnpow = true;
+						failureReported = true;
 						ErrorHandle (NetConstants.MODULE_SYS, NetConstants.ACTION_CONNECT_FAIL);
 						break;
 					}
@@ -264,7 +264,7 @@ internal class SocketCommunication : ICommunication, IDisposable
 				// Exceptions while still connected, such as a receive timeout, are logged and the
 				// loop keeps reading.
 				if (mIsThreadRunning && !mSocket.Connected) {
-					needUnpow = true;
+					failureReported = true;
                     _l.l("网络已断开，处理断线" + DateTime.Now.ToString("HH:mm:ss.fff"));
 					ErrorHandle (NetConstants.MODULE_SYS, NetConstants.ACTION_CONNECT_FAIL);
 				}
@@ -274,7 +274,7 @@ internal class SocketCommunication : ICommunication, IDisposable
 		_l.l ("网关接收线程退出"+ DateTime.Now.ToString("HH:mm:ss.fff"));
 		// Any other exit that was neither a Dispose nor already reported is reported once as a
 		// connect failure.
-		if(!mIsDispose && !needUnpow){//还没调用接收线程Dispose
+		if(!mIsDispose && !failureReported){//还没调用接收线程Dispose
 			_l.l ("通讯未释放且没发送过断线处理"+ DateTime.Now.ToString("HH:mm:ss.fff"));
 			ErrorHandle(NetConstants.MODULE_SYS, NetConstants.ACTION_CONNECT_FAIL);
 		}
