@@ -87,7 +87,7 @@ public class IoBuffer
         if (val < 0 || val > 255)
         {
             _l.e("io buffer put byte error:{0}", val);
-			val = (Byte)0;
+			val = 0;
         }
         data[pos++] = val;
         // Length grows only when writing past the old end; rewriting earlier bytes leaves it
@@ -269,7 +269,7 @@ public class IoBuffer
         {
             val = data[pos++];
             if (shift < 5 * 7)
-                result |= (int)(val & 0x7F) << shift * 7;
+                result |= (val & 0x7F) << shift * 7;
             shift += 1;
         } while ((val & 0x80) != 0);
         result = result | 0;

@@ -189,10 +189,10 @@ public class NotifyCenter : IDisposable
             moduleServerTag = this.moduleServers[module].ServerType;
         }
         
-        var i = NetConstants.Make((byte) module, (short)action);
+        var instructData = NetConstants.Make((byte) module, (short)action);
         if (_v.isNotNull(msg.ResponseCallback))
         {
-            i.SendAdapte = SendAdapteType.DILIGENT;
+            instructData.SendAdapte = SendAdapteType.DILIGENT;
         }
 
         if (_l.isPrint)
@@ -201,9 +201,9 @@ public class NotifyCenter : IDisposable
             _l.putAction(actionAlias + "_back");
             _l.ltag("network", "send[{5}] data [{0}({1})-{2}({3})]:\n{{\n\t{4}\n}}", module,MessageMgr.Instance.GetModAlias(module), action, actionAlias,msg, moduleServerTag);
         }
-        i.message = msg;
-        i.serverName = (byte)serverTag;
-        InstructionBrideg.Instance.Send(i);
+        instructData.message = msg;
+        instructData.serverName = (byte)serverTag;
+        InstructionBrideg.Instance.Send(instructData);
     }
 
     #region 处理线程消息派发给游戏线(main)线程
@@ -357,8 +357,8 @@ public class NotifyCenter : IDisposable
     {
         if (InstructionBrideg.Instance.isConnect())
         {
-            InstructData i = NetConstants.Make(NetConstants.MODULE_SYS, NetConstants.ACTION_ONLINE);
-            InstructionBrideg.Instance.Send(i);
+            InstructData instructData = NetConstants.Make(NetConstants.MODULE_SYS, NetConstants.ACTION_ONLINE);
+            InstructionBrideg.Instance.Send(instructData);
         }
         else
         {
@@ -368,14 +368,14 @@ public class NotifyCenter : IDisposable
 
     public void Offline()
     {
-        InstructData i = NetConstants.Make(NetConstants.MODULE_SYS, NetConstants.ACTION_OFFLINE);
-        InstructionBrideg.Instance.Send(i);
+        InstructData instructData = NetConstants.Make(NetConstants.MODULE_SYS, NetConstants.ACTION_OFFLINE);
+        InstructionBrideg.Instance.Send(instructData);
     }
 
     public void Logout()
     {
-        InstructData i = NetConstants.Make(NetConstants.MODULE_SYS, NetConstants.ACTION_LOGOUT);
-        InstructionBrideg.Instance.Send(i);
+        InstructData instructData = NetConstants.Make(NetConstants.MODULE_SYS, NetConstants.ACTION_LOGOUT);
+        InstructionBrideg.Instance.Send(instructData);
         Thread.Sleep(25);
     }
 

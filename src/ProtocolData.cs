@@ -7,7 +7,7 @@ using System.Collections.Generic;
 /// </summary>
 internal class ProtocolData
 {
-    public byte tag = (byte) 2;
+    public byte tag = 2;
 
     public int seq;
 
@@ -40,14 +40,14 @@ internal class ProtocolData
         byte count = io.Get();
         for (int i = 0; i < count; i++)
         {
-            InstructData dep = new InstructData();
-            if (!dep.Parse(io))
+            InstructData instructData = new InstructData();
+            if (!instructData.Parse(io))
             {
                 _l.e("InstructData 解析协议失败,索引:{0}", i);
                 continue;
             }
 
-            data.Add(dep);
+            data.Add(instructData);
         }
 
         return true;

@@ -23,12 +23,10 @@ internal class SendAdapte : ISendWrapper
         switch (sendAdapte)
         {
             case SendAdapteType.DILIGENT:
-                DiligentSendWrapper dw = new DiligentSendWrapper();
-                sendWrappers.Add(SendAdapteType.DILIGENT, dw);
+                sendWrappers.Add(SendAdapteType.DILIGENT, new DiligentSendWrapper());
                 break;
             case SendAdapteType.LAZY:
-                LazySendWrapper lw = new LazySendWrapper();
-                sendWrappers.Add(SendAdapteType.LAZY, lw);
+                sendWrappers.Add(SendAdapteType.LAZY, new LazySendWrapper());
                 break;
         }
     }
