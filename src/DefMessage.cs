@@ -31,11 +31,11 @@ public class DefMessage : Message
         {
             if (msgData.GetType() == typeof(NoticeMssage))
             {
-                NoticeMssage msged = msgData as NoticeMssage;
+                NoticeMssage notice = msgData as NoticeMssage;
                 LuaTable luaTable1 = LuaMgr.Instance.Env.NewTable();
-                luaTable1.Set("msgId", msged.MsgId);
-                luaTable1.Set("code", msged.code);
-                luaTable1.Set("description", msged.description);
+                luaTable1.Set("msgId", notice.MsgId);
+                luaTable1.Set("code", notice.code);
+                luaTable1.Set("description", notice.description);
                 LuaResponseCallback(luaTable1);
                 luaTable1.Dispose();
             }

@@ -305,8 +305,8 @@ public class NotifyCenter : IDisposable
                     }
                 }
 
-               long currentTime = (DateTime.Now.TimeOfDay.Ticks - startTime) / 10000;
-               addTotalTime += currentTime;
+               long elapsedTime = (DateTime.Now.TimeOfDay.Ticks - startTime) / 10000;
+               addTotalTime += elapsedTime;
             }
             catch (Exception e)
             {
