@@ -51,13 +51,13 @@ public class DownloadMgr : MonoBehaviour
 
 	public void addResFile(string url, string name, int size, long crc,int isCfg)
 	{
-		ResCfgData a = new ResCfgData();
-		a.urlPath = url;
-		a.name = name;
-		a.size = size;
-		a.crc = crc;
-		a.isCfg = isCfg;
-		resFiles.Add(a);
+		ResCfgData resData = new ResCfgData();
+		resData.urlPath = url;
+		resData.name = name;
+		resData.size = size;
+		resData.crc = crc;
+		resData.isCfg = isCfg;
+		resFiles.Add(resData);
 	}
 
 	public bool download(DelegateDownload progressHandle)
@@ -101,10 +101,9 @@ public class DownloadMgr : MonoBehaviour
 		{
 			uwr.timeout = autoDeay;
 
-			UnityWebRequest temp = uwr;
 			DownloadHandlerFile dh = new DownloadHandlerFile(currentResLocalFileName);
-			temp.downloadHandler = dh;
-			UnityWebRequestAsyncOperation op = temp.SendWebRequest();
+			uwr.downloadHandler = dh;
+			UnityWebRequestAsyncOperation op = uwr.SendWebRequest();
 			int currentPro = 0;
 			while (!op.isDone)
 			{

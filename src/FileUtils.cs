@@ -578,11 +578,11 @@ public class FileUtils
         }
         else if (bitSize >= 1024 && bitSize < 1024 * 1024)
         {
-            sizeStr = string.Format("{0:0.00}KB", (double)bitSize / (double)1024);
+            sizeStr = string.Format("{0:0.00}KB", (double)bitSize / 1024);
         }
         else
         {
-            sizeStr = string.Format("{0:0.00}MB", (double)bitSize / (double)1024 / (double)1024);
+            sizeStr = string.Format("{0:0.00}MB", (double)bitSize / 1024 / 1024);
         }
         return sizeStr;
     }

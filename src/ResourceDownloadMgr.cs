@@ -234,17 +234,17 @@ public class ResourceDownloadMgr
             if (packetConstResDatas.ContainsKey(abName) == false)
                 continue;
 
-            var downloads = standardResDatas[abName];
+            var standard = standardResDatas[abName];
             var packetData = packetConstResDatas[abName];
-            if (downloads.Crc == packetData.Crc)
+            if (standard.Crc == packetData.Crc)
             {
                 needUpgradeDowloaded.RemoveAt(i);
-                var dowdload = downloadResDatas[abName];
+                var downloaded = downloadResDatas[abName];
                 save = true;
 
-                _l.w("服务端标准资源[{1}]和安装包内资源[{2}]一致,移除过时下载资源:{0}", downloads.Name, downloads.Crc, packetData.Crc);
+                _l.w("服务端标准资源[{1}]和安装包内资源[{2}]一致,移除过时下载资源:{0}", standard.Name, standard.Crc, packetData.Crc);
                 downloadResDatas.Remove(abName);
-                string file = FileUtils.Instance.WritablePath + "resdata/" + dowdload.ResName;
+                string file = FileUtils.Instance.WritablePath + "resdata/" + downloaded.ResName;
                 FileUtils.Instance.DelFile(file);
             }
         }
