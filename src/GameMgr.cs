@@ -156,7 +156,7 @@ public class GameMgr : IDisposable
     public void InsertSearchPath(string path)
     {
         path = path.Replace("\\", "/");
-        string path2 = path + "Modular/";
+        string path2 = path + CommonData.AB_MODULAR;
         if (SearchPaths.Contains(path2))
         {
             SearchPaths.Remove(path2);
