@@ -55,14 +55,14 @@ public class AudioMgr
         audioPlayer.PlayAcoustics(resPath, isLoop, delayTime);
     }
 
-    public void SetMusciVolume(float t)
+    public void SetMusciVolume(float volume)
     {
-        audioPlayer.SetMusciVolume(t);
+        audioPlayer.SetMusciVolume(volume);
     }
 
-    public void SetAcousticsVolume(float t)
+    public void SetAcousticsVolume(float volume)
     {
-        audioPlayer.SetAcousticsVolume(t);
+        audioPlayer.SetAcousticsVolume(volume);
     }
 
     public void StopMusic()

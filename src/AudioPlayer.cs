@@ -48,18 +48,18 @@ public class AudioPlayer : MonoBehaviour
     /// The stored volume applies to later PlayMusic calls. It is applied to the current source only
     /// while music is playing.
     /// </summary>
-    public void SetMusciVolume(float t)
+    public void SetMusciVolume(float volume)
     {
-        _musicVolume = t;
+        _musicVolume = volume;
         AudioSource aus = API.AddOrGetComponent<AudioSource>(musicPlayer);
         if (aus.isPlaying)
         {
             aus.volume = _musicVolume;
         }
     }
-    public void SetAcousticsVolume(float t)
+    public void SetAcousticsVolume(float volume)
     {
-        _acousticsVolume = t;
+        _acousticsVolume = volume;
         // A volume of zero stops every effect instead of muting it.
         if (_acousticsVolume != 0)
         {

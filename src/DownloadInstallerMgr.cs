@@ -124,13 +124,13 @@ public class DownloadInstallerMgr : MonoBehaviour
 		FileStream fs = File.OpenRead(currentApkLocalFileName);
 		int BUFFER_SIZE = 1024 * 1024 * 1;
 		byte[] data = new byte[BUFFER_SIZE];
-		int offset = 0;
+		int readLen = 0;
 		Crc32 crc = new Crc32();
 		do
 		{
-			offset = fs.Read(data, 0, data.Length);
-			crc.Update(new System.ArraySegment<byte>(data, 0, offset));
-		} while (offset == data.Length);
+			readLen = fs.Read(data, 0, data.Length);
+			crc.Update(new System.ArraySegment<byte>(data, 0, readLen));
+		} while (readLen == data.Length);
 
 		fs.Close();
 		if (crc.Value != resData.crc)

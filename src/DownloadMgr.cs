@@ -142,13 +142,13 @@ public class DownloadMgr : MonoBehaviour
 		FileStream fs = File.OpenRead(currentResLocalFileName);
 		const int BUFFER_SIZE = 1024 * 1024 * 1;
 		byte[] data = new byte[BUFFER_SIZE];
-		int offset = 0;
+		int readLen = 0;
 		Crc32 crc = new Crc32();
 		do
 		{
-			offset = fs.Read(data, 0, data.Length);
-			crc.Update(new ArraySegment<byte>(data, 0, offset));
-		} while (offset == data.Length);
+			readLen = fs.Read(data, 0, data.Length);
+			crc.Update(new ArraySegment<byte>(data, 0, readLen));
+		} while (readLen == data.Length);
 
 		fs.Close();
 		if (crc.Value != resData.crc)
@@ -254,16 +254,16 @@ public class DownloadMgr : MonoBehaviour
                     fs = File.Create(fileName);
 
 
-                    int msBlockSpaceSize = 1024 * 2;
-                    byte[] data = new byte[msBlockSpaceSize];
+                    int size = 1024 * 2;
+                    byte[] data = new byte[size];
                     while (true)
                     {
-                        msBlockSpaceSize = zipInputStream.Read(data, 0, data.Length);
-                        if (msBlockSpaceSize <= 0)
+                        size = zipInputStream.Read(data, 0, data.Length);
+                        if (size <= 0)
                         {
                             break;
                         }
-                        fs.Write(data, 0, msBlockSpaceSize);
+                        fs.Write(data, 0, size);
                     }
 
                     fs.Close();

@@ -156,9 +156,9 @@ public class FileUtils
                 }
                 yield break;
             }
-            byte[] das = request.downloadHandler.data;
+            byte[] data = request.downloadHandler.data;
             // An empty body counts as failure, so handler only ever sees at least one byte.
-            if (das==null||das.Length==0)
+            if (data==null||data.Length==0)
             {
                 if (_v.isNotNull(failhandle))
                 {
@@ -167,7 +167,7 @@ public class FileUtils
             }
             else
             {
-                handler(path, das);
+                handler(path, data);
             }
         }
         // The handler or failhandle has already run by here. The error branch breaks out before
@@ -266,8 +266,8 @@ public class FileUtils
                 }
                 yield break;
             }
-            byte[] das = request.downloadHandler.data;
-            if (das==null||das.Length==0)
+            byte[] data = request.downloadHandler.data;
+            if (data==null||data.Length==0)
             {
                 if (_v.isNotNull(failhandle))
                 {
@@ -276,7 +276,7 @@ public class FileUtils
             }
             else
             {
-                handler(path, das);
+                handler(path, data);
             }
         }
         yield return new WaitForEndOfFrame();
@@ -569,20 +569,20 @@ public class FileUtils
     /// decimals, e.g. 1536 gives "1.50KB". Otherwise it is shown in MB, e.g. 1048576 gives
     /// "1.00MB".
     /// </summary>
-    public string ToNetSize(long bitSize)
+    public string ToNetSize(long byteSize)
     {
         string sizeStr = "";
-        if (bitSize < 1024)
+        if (byteSize < 1024)
         {
-            sizeStr = string.Format("{0}B", bitSize);
+            sizeStr = string.Format("{0}B", byteSize);
         }
-        else if (bitSize >= 1024 && bitSize < 1024 * 1024)
+        else if (byteSize >= 1024 && byteSize < 1024 * 1024)
         {
-            sizeStr = string.Format("{0:0.00}KB", (double)bitSize / 1024);
+            sizeStr = string.Format("{0:0.00}KB", (double)byteSize / 1024);
         }
         else
         {
-            sizeStr = string.Format("{0:0.00}MB", (double)bitSize / 1024 / 1024);
+            sizeStr = string.Format("{0:0.00}MB", (double)byteSize / 1024 / 1024);
         }
         return sizeStr;
     }

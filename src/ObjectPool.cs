@@ -49,12 +49,12 @@ public class ObjectPool
         _poolContainer.transform.position = new Vector3(10000, 10000, 10000);
         // An inactive container makes pooled children inactive in the hierarchy while each
         // object's own activeSelf stays as it was set.
-        _poolContainer.gameObject.SetActive(false);
+        _poolContainer.SetActive(false);
         GameObject.DontDestroyOnLoad(_poolContainer);
 
         _uiPoolContainer = new GameObject("UiPrefabPool");
         var rt = _uiPoolContainer.AddComponent<RectTransform>();
-        _uiPoolContainer.gameObject.SetActive(false);
+        _uiPoolContainer.SetActive(false);
         rt.anchoredPosition = new Vector3(10000, 10000, 0);
         // Sized to the screen at Init time only.
         rt.sizeDelta = new Vector2(Screen.width, Screen.height);
@@ -167,7 +167,7 @@ public class ObjectPool
             }
             else
             {
-                obj.transform.SetParent(childTran.transform, false);
+                obj.transform.SetParent(childTran, false);
             }
         }
         else
@@ -181,7 +181,7 @@ public class ObjectPool
             }
             else
             {
-                obj.transform.SetParent(childTran.transform, false);
+                obj.transform.SetParent(childTran, false);
             }
         }
 
@@ -279,9 +279,9 @@ public class ObjectPool
     /// </summary>
     public void ReleaseAll()
     {
-        foreach (var intPoolObjectKey in _pool)
+        foreach (var entry in _pool)
         {
-            var stack = intPoolObjectKey.Value;
+            var stack = entry.Value;
             while (stack.Count > 0)
             {
                 var obj = stack.Pop();

@@ -444,7 +444,7 @@ public class ResourceDownloadMgr
             }
             downingSize = 0;
 
-            _l.l("下载文件数:{0},大小:{1}", readyDownResFiles.Count, _c.ToNetSize((float)downTotalSize));
+            _l.l("下载文件数:{0},大小:{1}", readyDownResFiles.Count, _c.ToNetSize(downTotalSize));
             SchedulerMgr.Instance.StartCoroutine(DownloadResFile());
         }
         else
@@ -493,14 +493,14 @@ public class ResourceDownloadMgr
         }
         if (type == DownloadEventType.DOWNLOAD)
         {
-            long time = DateTime.Now.TimeOfDay.Ticks / 10000 - startTicks;
+            long time = DateTime.Now.TimeOfDay.Ticks / TimeSpan.TicksPerMillisecond - startTicks;
 
             long downLoadSpeed = (long)((downloadBytes * 1.0 / time) * 1000);
             if (downLoadSpeed < 1024)
             {
                 downLoadSpeed = 1024;
             }
-            lastSpeed = _c.ToNetSize((float)downLoadSpeed);
+            lastSpeed = _c.ToNetSize(downLoadSpeed);
              _l.l("type:{0},{2}/{3},pro:{1},speed:{4},{5}/{6}",
                     type, progress,
                     index, readyDownResFiles.Count, lastSpeed,
@@ -530,7 +530,7 @@ public class ResourceDownloadMgr
         DynamicResData downloadResData = readyDownResFiles[downIndex];
 
         int timeCount = 30;
-        startTicks = DateTime.Now.TimeOfDay.Ticks / 10000 - 1;
+        startTicks = DateTime.Now.TimeOfDay.Ticks / TimeSpan.TicksPerMillisecond - 1;
         downIndex++;
         string url = domain + downloadResData.Path + downloadResData.ResName;
         string localFileName = FileUtils.Instance.WritablePath + "resdata/" + downloadResData.ResName;
@@ -547,15 +547,15 @@ public class ResourceDownloadMgr
             {
                 if (uwr.downloadProgress > 0)
                 {
-                    int dnpro = (int)(uwr.downloadProgress * 100);
-                    if (dnpro != currentPro)
+                    int downloadPro = (int)(uwr.downloadProgress * 100);
+                    if (downloadPro != currentPro)
                     {
-                        currentPro = dnpro;
+                        currentPro = downloadPro;
 
                         int downloadedSize = (int)(downloadResData.Size * uwr.downloadProgress);
-                        float p = (downingSize + downloadedSize  * 1.0f) / downTotalSize;
+                        float progress = (downingSize + downloadedSize  * 1.0f) / downTotalSize;
                         downingProgressSize = downingSize + downloadedSize;
-                        ProgressHandle(downloadResData, downIndex, DownloadEventType.DOWNLOAD, p, (long)uwr.downloadedBytes);
+                        ProgressHandle(downloadResData, downIndex, DownloadEventType.DOWNLOAD, progress, (long)uwr.downloadedBytes);
                     }
                 }
 
@@ -581,14 +581,14 @@ public class ResourceDownloadMgr
 
         FileStream fileStream = File.OpenRead(localFileName);
         byte[] eachBytes = new byte[1024 * 1024];
-        int downloadedBytes = 0;
+        int readLen = 0;
         Crc32 crc32 = new Crc32();
         do
         {
-            downloadedBytes = fileStream.Read(eachBytes, 0, eachBytes.Length);
-            crc32.Update(new ArraySegment<byte>(eachBytes, 0, downloadedBytes));
+            readLen = fileStream.Read(eachBytes, 0, eachBytes.Length);
+            crc32.Update(new ArraySegment<byte>(eachBytes, 0, readLen));
         }
-        while (downloadedBytes == eachBytes.Length);
+        while (readLen == eachBytes.Length);
         fileStream.Close();
 
         if (crc32.Value.ToString() != downloadResData.Crc)

@@ -397,8 +397,8 @@ public class ResourceMgr
             return null;
         }
         
-        ABAssetLoader assLoader = new ABAssetLoader(prefabPath, loader.Bundle, null);
-        return assLoader.LoadAsset<GameObject>();
+        ABAssetLoader assetLoader = new ABAssetLoader(prefabPath, loader.Bundle, null);
+        return assetLoader.LoadAsset<GameObject>();
     }
 
     public void LoadPrefabAsync(string prefabPath, Action<GameObject> complete = null)
@@ -426,10 +426,10 @@ public class ResourceMgr
             return;
         }
 
-        ABAssetLoader assLoader = new ABAssetLoader(prefabPath, loader.Bundle,
+        ABAssetLoader assetLoader = new ABAssetLoader(prefabPath, loader.Bundle,
             (go) => complete?.Invoke( go as GameObject));
-        assLoader.LoadAssetAsync<GameObject>();
-        assetLoaderList.AddLast(assLoader);
+        assetLoader.LoadAssetAsync<GameObject>();
+        assetLoaderList.AddLast(assetLoader);
     }
 
     public Sprite LoadSprite(string path)
@@ -458,8 +458,8 @@ public class ResourceMgr
             return null;
         }
         
-        ABAssetLoader assLoader = new ABAssetLoader(path, loader.Bundle, null);
-        return assLoader.LoadAsset<Sprite>();
+        ABAssetLoader assetLoader = new ABAssetLoader(path, loader.Bundle, null);
+        return assetLoader.LoadAsset<Sprite>();
     }
 
     public void LoadSpriteAsync(string path,Action<Sprite> complete = null)
@@ -489,9 +489,9 @@ public class ResourceMgr
             return;
         }
 
-        ABAssetLoader assLoader = new ABAssetLoader(path, loader.Bundle, (go) => complete?.Invoke( go as Sprite));
-        assLoader.LoadAssetAsync<Sprite>();
-        assetLoaderList.AddLast(assLoader);
+        ABAssetLoader assetLoader = new ABAssetLoader(path, loader.Bundle, (asset) => complete?.Invoke( asset as Sprite));
+        assetLoader.LoadAssetAsync<Sprite>();
+        assetLoaderList.AddLast(assetLoader);
     }
 
     public Texture2D LoadTexture2D(string path)
@@ -519,8 +519,8 @@ public class ResourceMgr
             _l.e("LoadTexture2D, bundle not find :" + abName);
             return null;
         }
-        ABAssetLoader assLoader = new ABAssetLoader(path, loader.Bundle, null);
-        return assLoader.LoadAsset<Texture2D>();
+        ABAssetLoader assetLoader = new ABAssetLoader(path, loader.Bundle, null);
+        return assetLoader.LoadAsset<Texture2D>();
     }
 
     public void LoadTexture2DAsync(string path,Action<Texture> complete = null)
@@ -550,10 +550,10 @@ public class ResourceMgr
             return;
         }
 
-        ABAssetLoader assLoader = new ABAssetLoader(path, loader.Bundle,
-            (go) => complete?.Invoke(go as Texture2D));
-        assLoader.LoadAssetAsync<Texture2D>();
-        assetLoaderList.AddLast(assLoader);
+        ABAssetLoader assetLoader = new ABAssetLoader(path, loader.Bundle,
+            (asset) => complete?.Invoke(asset as Texture2D));
+        assetLoader.LoadAssetAsync<Texture2D>();
+        assetLoaderList.AddLast(assetLoader);
     }
 
     public AudioClip LoadAudioClip(string path)
@@ -577,8 +577,8 @@ public class ResourceMgr
             _l.e("LoadTexture2D, bundle not find :" + abName);
             return null;
         }
-        ABAssetLoader assLoader = new ABAssetLoader(path, loader.Bundle, null);
-        return assLoader.LoadAsset<AudioClip>();
+        ABAssetLoader assetLoader = new ABAssetLoader(path, loader.Bundle, null);
+        return assetLoader.LoadAsset<AudioClip>();
     }
 
     public void LoadAudioClipAsync(string path, Action<AudioClip> complete = null)
@@ -604,10 +604,10 @@ public class ResourceMgr
             return;
         }
 
-        ABAssetLoader assLoader = new ABAssetLoader(path, loader.Bundle,
-            (go) => complete?.Invoke(go as AudioClip));
-        assLoader.LoadAssetAsync<AudioClip>();
-        assetLoaderList.AddLast(assLoader);
+        ABAssetLoader assetLoader = new ABAssetLoader(path, loader.Bundle,
+            (asset) => complete?.Invoke(asset as AudioClip));
+        assetLoader.LoadAssetAsync<AudioClip>();
+        assetLoaderList.AddLast(assetLoader);
     }
 
     public AnimationClip LoadSubAnimtionClip(string abPath, string fbxPath, string clipName)
@@ -618,8 +618,8 @@ public class ResourceMgr
         if (loadedList.ContainsKey(abPath))
         {
             ABLoader loader = loadedList[abPath];
-            ABAssetLoader assLoader = new ABAssetLoader(fbxPath, loader.Bundle, null);
-            return assLoader.LoadSubAsset<AnimationClip>(clipName);
+            ABAssetLoader assetLoader = new ABAssetLoader(fbxPath, loader.Bundle, null);
+            return assetLoader.LoadSubAsset<AnimationClip>(clipName);
         }
         _l.e("LoadAnimtionClip, clip not find :" + abPath);
         return null;
@@ -634,9 +634,9 @@ public class ResourceMgr
         if (loadedList.ContainsKey(abPath))
         {
             ABLoader loader = loadedList[abPath];
-            ABAssetLoader assLoader = new ABAssetLoader(fbxPath, loader.Bundle,(go)=>complete?.Invoke(go as AnimationClip));
-            assLoader.LoadSubAssetAsync<AnimationClip>(clipName);
-            assetLoaderList.AddLast(assLoader);
+            ABAssetLoader assetLoader = new ABAssetLoader(fbxPath, loader.Bundle,(asset)=>complete?.Invoke(asset as AnimationClip));
+            assetLoader.LoadSubAssetAsync<AnimationClip>(clipName);
+            assetLoaderList.AddLast(assetLoader);
             return;
         }
         complete?.Invoke(null);
