@@ -305,7 +305,7 @@ public class NotifyCenter : IDisposable
                     }
                 }
 
-               long elapsedTime = (DateTime.Now.TimeOfDay.Ticks - startTime) / 10000;
+               long elapsedTime = (DateTime.Now.TimeOfDay.Ticks - startTime) / TimeSpan.TicksPerMillisecond;
                addTotalTime += elapsedTime;
             }
             catch (Exception e)

@@ -578,9 +578,9 @@ public class UpgradeMgr {
 
 			if (startTicks == 0)
 			{
-				startTicks = DateTime.Now.TimeOfDay.Ticks / 10000 - 1;
+				startTicks = DateTime.Now.TimeOfDay.Ticks / TimeSpan.TicksPerMillisecond - 1;
 			}
-			long time = DateTime.Now.TimeOfDay.Ticks / 10000 - startTicks;
+			long time = DateTime.Now.TimeOfDay.Ticks / TimeSpan.TicksPerMillisecond - startTicks;
 			long speed = (long)((downloadBytes * 1.0 / time) * 1000);
 			if (speed < 0) {
 				speed = 0;
