@@ -14,8 +14,7 @@ public static class API
 
     public static T AddOrGetComponent<T>(this GameObject go) where T : Component
     {
-        T comp = default(T);
-        comp = go.GetComponent<T>();
+        T comp = go.GetComponent<T>();
         if (comp == null)
             comp = go.AddComponent<T>();
         return comp;

@@ -160,13 +160,13 @@ public class AppMgr
 
                 // The remaining entries are written back, so the list no longer names resources
                 // that ship in the package.
-                List<DynamicResData> temp = new List<DynamicResData>();
-                temp.AddRange(downloadResDatas.Values);
-                string txt = JsonMapper.ToJson(temp);
-                string path2 = FileUtils.Instance.WritablePath + "downloadRes.dat";
-                _l.l("DelDownloadInPacket DynamicRes:" + path2 + "\r\n" + txt);
+                List<DynamicResData> resDatas = new List<DynamicResData>();
+                resDatas.AddRange(downloadResDatas.Values);
+                string txt = JsonMapper.ToJson(resDatas);
+                string saveFile = FileUtils.Instance.WritablePath + "downloadRes.dat";
+                _l.l("DelDownloadInPacket DynamicRes:" + saveFile + "\r\n" + txt);
             
-                FileUtils.Instance.WriteFile(path2, txt);
+                FileUtils.Instance.WriteFile(saveFile, txt);
             }
         }
 

@@ -583,7 +583,7 @@ public class GTools {
 		float perangle = Mathf.PI * 2 / segements;//计算出每片的弧度
 		int segmentsFull = (int)(segements * fillPercent); //按填充比例计算的片数
 
-		float currrnetangle = 0;//先假设起始角度为0
+		float currentAngle = 0;//先假设起始角度为0
 		//初始化数组
 		Vector3[] vertics = new Vector3[segmentsFull + 1];
 		int[] triangs = new int[segmentsFull * 3];
@@ -592,8 +592,8 @@ public class GTools {
 		int vlen = vertics.Length;//记录一下数组长度
 		for(int i = 1 ; i < vlen ; i ++ )//下一个点以当前点的角度底数来处理，由于是水平，所以以x,z推测出下一个点位置
 		{
-			vertics[i] = new Vector3(Mathf.Cos(currrnetangle) * radius, 0f, Mathf.Sin(currrnetangle) * radius);
-			currrnetangle += perangle;
+			vertics[i] = new Vector3(Mathf.Cos(currentAngle) * radius, 0f, Mathf.Sin(currentAngle) * radius);
+			currentAngle += perangle;
 		}
 
 		int tlen = triangs.Length;//记录一下数组长度
@@ -621,7 +621,7 @@ public class GTools {
 	public static Mesh DrawRingMesh(float radius, float ringWidth = 0.5f, int segements = 100) {
 		float per = Mathf.PI * 2 / segements;//计算出每片的弧度
 		float innerRadius = radius - ringWidth;//内环的半径
-		float currect = 0;//初始角度
+		float currentAngle = 0;//初始角度
 		int vlen = segements * 2;
 		Vector3[] varts = new Vector3[vlen];
 		int tlen = segements * 2 * 3;
@@ -629,9 +629,9 @@ public class GTools {
 
 		for(int i = 0; i < vlen ; i+=2 )//i，i+1 存储一个小扇形的两条边，然后计算时i+2,i+3 为下一个扇形的两条边
 		{
-			varts[i] = new Vector3(Mathf.Cos(currect) * innerRadius, 0f, Mathf.Sin(currect) * innerRadius);
-			varts[i+1] = new Vector3(Mathf.Cos(currect) * radius, 0f, Mathf.Sin(currect) * radius);
-			currect += per;
+			varts[i] = new Vector3(Mathf.Cos(currentAngle) * innerRadius, 0f, Mathf.Sin(currentAngle) * innerRadius);
+			varts[i+1] = new Vector3(Mathf.Cos(currentAngle) * radius, 0f, Mathf.Sin(currentAngle) * radius);
+			currentAngle += per;
 		}
 
 		int k = 0;
@@ -766,12 +766,12 @@ public class GTools {
 		return strNew;
 	}
 
-	public static string ConvertTo36(string xx) {
-		return Convert36.IntToi36(xx);
+	public static string ConvertTo36(string decimalText) {
+		return Convert36.IntToi36(decimalText);
 	}
 
-	public static string ConvertTo10(string xx) {
-		return Convert36.i36ToInt(xx);
+	public static string ConvertTo10(string base36Text) {
+		return Convert36.i36ToInt(base36Text);
 	}
 
     /// <summary>
@@ -803,9 +803,9 @@ public class GTools {
     }
     public static float getRotaAngle(float angle1, float angle2, float maxChange)
     {
-        float sin0 = Mathf.Sin(0.017453292f * (angle1 - angle2));
-        float sin1 = Mathf.Sin(0.017453292f * maxChange);
-        float cos0 = Mathf.Cos(0.017453292f * (angle1 - angle2));
+        float sin0 = Mathf.Sin(Mathf.Deg2Rad * (angle1 - angle2));
+        float sin1 = Mathf.Sin(Mathf.Deg2Rad * maxChange);
+        float cos0 = Mathf.Cos(Mathf.Deg2Rad * (angle1 - angle2));
         if (cos0 > 0f && sin0 > -0.1f)
         {
             if (sin0 < sin1)

@@ -156,19 +156,19 @@ public class GameMgr : IDisposable
     public void InsertSearchPath(string path)
     {
         path = path.Replace("\\", "/");
-        string path2 = path + CommonData.AB_MODULAR;
-        if (SearchPaths.Contains(path2))
+        string searchPath = path + CommonData.AB_MODULAR;
+        if (SearchPaths.Contains(searchPath))
         {
-            SearchPaths.Remove(path2);
+            SearchPaths.Remove(searchPath);
         }
-        SearchPaths.Insert(0, path2);
+        SearchPaths.Insert(0, searchPath);
 
-        path2 = path + "StreamingAssets/";
-        if (SearchPaths.Contains(path2))
+        searchPath = path + "StreamingAssets/";
+        if (SearchPaths.Contains(searchPath))
         {
-            SearchPaths.Remove(path2);
+            SearchPaths.Remove(searchPath);
         }
-        SearchPaths.Insert(0, path2);
+        SearchPaths.Insert(0, searchPath);
     }
 
     public void Dispose()

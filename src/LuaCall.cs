@@ -707,14 +707,14 @@ public class LuaCall
 		switch (canvas.renderMode)
 		{
 			case RenderMode.ScreenSpaceCamera:
-				Vector2 size = RectTransformUtility.WorldToScreenPoint(canvas.worldCamera, rectTransorm.position);
+				Vector2 screenPos = RectTransformUtility.WorldToScreenPoint(canvas.worldCamera, rectTransorm.position);
 				Vector2 rightTop = new Vector2((rectTransorm.rect.width / 2), (rectTransorm.rect.height / 2));
-				Vector3 screenPoint = rectTransorm.TransformPoint(rightTop);
-				Vector2 scp2 = RectTransformUtility.WorldToScreenPoint(canvas.worldCamera, screenPoint);
-				Vector2 scsize = new Vector2((scp2.x - size.x) * 2, (scp2.y - size.y) * 2);
-				size.x -= scsize.x / 2;
-				size.y -= scsize.y / 2;
-				rect = new Rect(size, scsize);
+				Vector3 rightTopWorld = rectTransorm.TransformPoint(rightTop);
+				Vector2 rightTopScreen = RectTransformUtility.WorldToScreenPoint(canvas.worldCamera, rightTopWorld);
+				Vector2 screenSize = new Vector2((rightTopScreen.x - screenPos.x) * 2, (rightTopScreen.y - screenPos.y) * 2);
+				screenPos.x -= screenSize.x / 2;
+				screenPos.y -= screenSize.y / 2;
+				rect = new Rect(screenPos, screenSize);
 				break;
 			case RenderMode.ScreenSpaceOverlay:
 				Vector2 pos = rectTransorm.position;

@@ -131,9 +131,9 @@ public class LuaMgr
         {
             // Module names use dots as folders, e.g. "ui.login" becomes "ui/login.lua".
             string lua_path = filepath.Replace(".", "/") + ".lua";
-            bool free = false;
-            string luaFullPath = FileUtils.Instance.GetLuaFullPath(lua_path,ref free);
-            if (!free)
+            bool exists = false;
+            string luaFullPath = FileUtils.Instance.GetLuaFullPath(lua_path,ref exists);
+            if (!exists)
             {
                 _l.e("加载lua文件错误1，正在修复游戏:" + filepath);
                 UpgradeMgr.Instance.UpgradeLayer.ChangeProgress("检测到游戏文件错误，正在修复游戏，稍候请重新打开游戏", 100);
@@ -179,7 +179,7 @@ public class LuaMgr
 
         // luaenv.Tick runs at most once per 2 s of game time, while NotifyCenter ticks every
         // frame.
-        if (UnityEngine.Time.time - lastGCTime > 2)
+        if (UnityEngine.Time.time - lastGCTime > GCInterval)
         {
             luaenv.Tick();
             lastGCTime = UnityEngine.Time.time;

@@ -38,7 +38,7 @@ public class QRCodeMaker : MonoBehaviour
         EncodingOptions options = null;
         //创建二维码参数
         //使用 "ZXing.Net.Mobile"类库生成二维码
-        BarcodeWriter nbw = new BarcodeWriter();
+        BarcodeWriter writer = new BarcodeWriter();
         // Margin is the quiet zone around the code. Width and height set the output pixel size.
         options = new EncodingOptions
         {
@@ -48,11 +48,11 @@ public class QRCodeMaker : MonoBehaviour
         };
         // Lets non-ASCII content be encoded as UTF-8 bytes.
         options.Hints.Add(EncodeHintType.CHARACTER_SET, "UTF-8");
-        nbw.Format = BarcodeFormat.QR_CODE;
+        writer.Format = BarcodeFormat.QR_CODE;
         //设置参数
-        nbw.Options = options;
+        writer.Options = options;
         //获取颜色数组
-        Color32[] cols = nbw.Write(content);
+        Color32[] cols = writer.Write(content);
 
         // SetPixels32 needs cols to hold exactly width*height entries.
         Texture2D tex = new Texture2D(width, height);
@@ -81,7 +81,6 @@ public class QRCodeMaker : MonoBehaviour
             {
                 float x1 = tex_Percentage.x * tex_base.width - tex_code.width + x;//计算合并的具体位置
                 float y1 = tex_Percentage.y * tex_base.height - tex_code.height + y;
-                Color old_color = old_tex.GetPixel((int)x1, (int)y1);//获取底图某点的颜色
                 Color color = tex_code.GetPixel(x, y);//获取得图中某点的颜色
                 // Code pixels replace base pixels outright. Alpha is not blended.
                 old_tex.SetPixel((int)x1, (int)y1, color);//将获取得图的颜色附给底图

@@ -10,8 +10,8 @@ public class _l{
 
     public static bool isPrint = false;
     public static bool isDebug = false;
-	private static Dictionary<string,long> currnetTime = new Dictionary<string, long>();
-    private static Dictionary<string, long> currnetActionTime = new Dictionary<string, long>();
+	private static Dictionary<string,long> currentTime = new Dictionary<string, long>();
+    private static Dictionary<string, long> currentActionTime = new Dictionary<string, long>();
 	public static void l(string content, params object[] args) {
 		if (!isPrint) {
 			return;
@@ -105,14 +105,14 @@ public class _l{
 		if (key.Equals("")) {
 			key = "sys";
 		}
-		long now = System.DateTime.Now.Ticks / 10000;
+		long now = System.DateTime.Now.Ticks / TimeSpan.TicksPerMillisecond;
 		long lastCalcTime = 0;
-		if (!currnetTime.ContainsKey(key)) {
-			currnetTime.Add(key, 0);
+		if (!currentTime.ContainsKey(key)) {
+			currentTime.Add(key, 0);
 		}
-		lastCalcTime = currnetTime[key];
+		lastCalcTime = currentTime[key];
 		long delta = now - lastCalcTime;
-		currnetTime[key] = now;
+		currentTime[key] = now;
 
 		l("[{3}] current time {0},use:{1} s--[{2}]", System.DateTime.Now.ToString("HH:mm:ss.fff"), (delta * 1f / 1000).ToString("0.000"), msg, key);
 
@@ -121,14 +121,14 @@ public class _l{
 
     //纯数字计算耗时,不同的action名不会重复累加
     public static void putAction(string actionName) {
-        long now = System.DateTime.Now.Ticks / 10000;
-        currnetActionTime[actionName] = now;
+        long now = System.DateTime.Now.Ticks / TimeSpan.TicksPerMillisecond;
+        currentActionTime[actionName] = now;
     }
 
     public static long getAction(string actionName) {
-        if (currnetActionTime.ContainsKey(actionName)) {
-            long now = System.DateTime.Now.Ticks / 10000;
-            return now - currnetActionTime[actionName];
+        if (currentActionTime.ContainsKey(actionName)) {
+            long now = System.DateTime.Now.Ticks / TimeSpan.TicksPerMillisecond;
+            return now - currentActionTime[actionName];
         }
         return 0;
     }
