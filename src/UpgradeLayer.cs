@@ -186,10 +186,10 @@ public class UpgradeLayer : MonoBehaviour
 
     public void SetProgress(double progress)
     {
-        int tmpProgreess = (int)(progress * 100);
-        if (currentVal < tmpProgreess / 100f)
+        int percent = (int)(progress * 100);
+        if (currentVal < percent / 100f)
         {
-            currentVal = tmpProgreess / 100f;
+            currentVal = percent / 100f;
         }
     }
 
