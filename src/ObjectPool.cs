@@ -83,10 +83,6 @@ public class ObjectPool
             if (_pool[prefabName].Count > 0)
             {
                 obj = _pool[prefabName].Pop();
-            } else
-            {
-                var prefab = ResourceMgr.Instance.LoadPrefab(prefabName);
-                obj = prefab == null ? null : GameObject.Instantiate(prefab);
             }
         }
 

@@ -205,9 +205,6 @@ internal class SocketCommunication : ICommunication, IDisposable
 				while (readLen < 4 && (headLen = mSocket.Receive (dataLen, readLen, 4 - readLen, SocketFlags.None)) > 0) {
 					readLen += headLen;
 				}
-				if (readLen < 4) {
-					break;
-				}
 				if (readLen == 4) {
 					int contentSize = WireFormat.GetInt32 (dataLen, 0);
 					contentSize = contentSize - 4;
@@ -255,6 +252,8 @@ internal class SocketCommunication : ICommunication, IDisposable
 						ErrorHandle (NetConstants.MODULE_SYS, NetConstants.ACTION_CONNECT_FAIL);
 						break;
 					}
+				} else {
+					break;
 				}
 			}
 			catch (Exception ex)

@@ -105,7 +105,7 @@ public class _l{
 		if (key.Equals("")) {
 			key = "sys";
 		}
-		long now = System.DateTime.Now.Ticks / TimeSpan.TicksPerMillisecond;
+		long now = _c.GetCurrentTime();
 		long lastCalcTime = 0;
 		if (!currentTime.ContainsKey(key)) {
 			currentTime.Add(key, 0);
@@ -121,13 +121,13 @@ public class _l{
 
     //纯数字计算耗时,不同的action名不会重复累加
     public static void putAction(string actionName) {
-        long now = System.DateTime.Now.Ticks / TimeSpan.TicksPerMillisecond;
+        long now = _c.GetCurrentTime();
         currentActionTime[actionName] = now;
     }
 
     public static long getAction(string actionName) {
         if (currentActionTime.ContainsKey(actionName)) {
-            long now = System.DateTime.Now.Ticks / TimeSpan.TicksPerMillisecond;
+            long now = _c.GetCurrentTime();
             return now - currentActionTime[actionName];
         }
         return 0;
